@@ -1,0 +1,19 @@
+using Fdt.Dtm;
+using System.Runtime.Serialization;
+
+// This class is serialized with Newtonsoft.Json.
+// However, Newtonsoft.Json does not support non-default constructors.
+// Therefore at least one parameterless constructor is required.
+namespace PointCommunication.Dtm.Infrastructure.Messages
+{
+    /// <summary>
+    /// Has no payload; the type alone identifies a connect request.
+    /// </summary>
+    [DataContract]
+    public sealed class ConnectRequestMessage : DtmRequestMessage
+    {
+        public ConnectRequestMessage()
+        {
+        }
+    }
+}

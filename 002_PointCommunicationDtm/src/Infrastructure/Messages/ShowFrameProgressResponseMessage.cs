@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+using Fdt.Dtm;
+
+namespace PointCommunication.Dtm.Infrastructure.Messages
+{
+    [DataContract]
+    public sealed class ShowFrameProgressResponseMessage: DtmResponseMessage
+    {
+    }
+}
