@@ -324,16 +324,6 @@ namespace Meldevio.Device.Dtm
             return pdu_without_checksum.ToArray();
         }
 
-        // Подсчет CRC-кода.
-        private static byte GetCrc(byte[] bytes)
-        {
-            // This is an XOR of all bytes, so a byte appearing twice cancels out: 02 ^ 80 ^ 00 ^
-            // 00 = 82.
-            byte crc = 0;
-            foreach(byte b in bytes)
-            { crc ^= b; }
-            return crc;
-        }
 
 
         /// <summary>
