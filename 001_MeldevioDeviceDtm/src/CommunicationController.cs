@@ -138,6 +138,21 @@ namespace Meldevio.Device.Dtm
             _deviceModelInternal.UpdateFunctions();
         }
 
+        protected override DtmEventMessage CreateUpdateConnectionStatusMessage(bool isConnected)
+        {
+            return new UpdateConnectionStatusMessage(isConnected);
+        }
+
+        protected override DtmEventMessage CreateUpdateLastMessage(string lastMessage, bool isError)
+        {
+            return new UpdateLastMessage(lastMessage, isError);
+        }
+
+        protected override DtmEventMessage CreateUpdateDeviceStatusMessage(int deviceStatus)
+        {
+            return new UpdateDeviceStatusMessage(CreateDeviceStatus(deviceStatus));
+        }
+
         private void ThrowDeviceIsNotSupportedException()
         {
             throw new FdtInvalidStateException("Устройство не поддерживается.");
@@ -685,7 +700,6 @@ namespace Meldevio.Device.Dtm
                 case DeviceId.PhE04:
                 case DeviceId.Pi002:
                 commandNumber = 208;
-                    Debug.Fail("WriteAlarmLevelSettings debug.");
                     // The current value is sent as 4 big-endian bytes, in the same way as the
                     // floats in WriteMeasureSettings.
                     data = BitConverter.GetBytes(alarmLevelSettings.HighAlarmCurrentInput.Value).Reverse().ToArray();
@@ -973,9 +987,9 @@ namespace Meldevio.Device.Dtm
 
         public AdjustMeasurementResponseMessage AdjustMeasurement(MeasurementsAdjustmentType adjustmentType, float raw, float etalon)
         {
-            // Any adjustment type other than Sensor is sent as command 203.
+            // Any adjustment type other than Zero is sent as command 203.
             byte commandNumber;
-            if (adjustmentType == MeasurementsAdjustmentType.Sensor)
+            if (adjustmentType == MeasurementsAdjustmentType.Zero)
             {
                 commandNumber = 202;
             }
@@ -1133,6 +1147,393 @@ namespace Meldevio.Device.Dtm
             // The returned parameters are the caller's own values. The read-back only affects
             // whether the call is reported as successful.
             return new WriteKvdFunctionParametersResponseMessage(true) { NewKvdFunctionParameters = kvdFunctionParameters };
+        }
+
+        // Чтение дополнительной информации об устройстве.
+        public ReadAdditionalDeviceInfoResponseMessage ReadAdditionalDeviceInfo()
+        {
+            AdditionalDeviceInfo additionalInfo = new AdditionalDeviceInfo();
+
+            byte commandNumber = 13;
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber)
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                // Получение дополнительных данных об устройстве.
+                string additionalTag = PackedString.GetString(response.CommunicationData.Take(6).ToArray());
+                string additionalDescriptor = PackedString.GetString(response.CommunicationData.Skip(6).Take(12).ToArray());
+
+                additionalInfo.Tag = additionalTag;
+                additionalInfo.Description = additionalDescriptor;
+                additionalInfo.Date = new DateTime(response.CommunicationData[20] + 1900, response.CommunicationData[19], response.CommunicationData[18]);
+            });
+
+
+            // The note is 24 packed bytes, 32 characters.
+            commandNumber = 12;
+            request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber)
+            };
+
+            isSuccessful &= SendRequestAndProcessResponse(request, (response) => {
+                // Получение дополнительных данных об устройстве.
+
+                string additionalNote = PackedString.GetString(response.CommunicationData.Take(24).ToArray());
+
+                additionalInfo.Note = additionalNote;
+            });
+
+
+            if (isSuccessful)
+            {
+                return new ReadAdditionalDeviceInfoResponseMessage(isSuccessful) {
+                    AdditionalDeviceInfo = additionalInfo,
+                };
+            }
+            else
+            {
+                return new ReadAdditionalDeviceInfoResponseMessage(isSuccessful);
+            }
+        }
+
+        // Запись дополнительной информации об устройстве.
+        public WriteAdditionalDeviceInfoResponseMessage WriteAdditionalDeviceInfo(AdditionalDeviceInfo additionalDeviceInfo)
+        {
+            AdditionalDeviceInfo newAdditionalInfo = new AdditionalDeviceInfo();
+
+            List<byte> commandByteTagDescriptorDate = new List<byte>();
+            // The request layout must match what command 13 reads back: 6 + 12 packed bytes, then
+            // day, month and year minus 1900, 21 bytes in all. A year outside 1900 to 2155 wraps
+            // in the byte cast.
+            commandByteTagDescriptorDate.AddRange(PackedString.GetBytes(PackedString.GetTemplateString(additionalDeviceInfo.Tag, 8)));
+            commandByteTagDescriptorDate.AddRange(PackedString.GetBytes(PackedString.GetTemplateString(additionalDeviceInfo.Description, 16)));
+            commandByteTagDescriptorDate.Add((byte)additionalDeviceInfo.Date.Day);
+            commandByteTagDescriptorDate.Add((byte)additionalDeviceInfo.Date.Month);
+            commandByteTagDescriptorDate.Add((byte)(additionalDeviceInfo.Date.Year - 1900));
+
+            byte commandNumber = 18;
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber, commandByteTagDescriptorDate.ToArray())
+            };
+
+            // The echo is parsed into newAdditionalInfo, and a bad date in it fails the attempt.
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                string testTag = PackedString.GetString(response.CommunicationData.Take(6).ToArray());
+                string testDescriptor = PackedString.GetString(response.CommunicationData.Skip(6).Take(12).ToArray());
+                DateTime testDate = new DateTime( response.CommunicationData[20] + 1900, response.CommunicationData[19], response.CommunicationData[18]);
+
+                newAdditionalInfo.Tag = testTag;
+                newAdditionalInfo.Description = testDescriptor;
+                newAdditionalInfo.Date = testDate;
+            });
+
+
+            // The note goes out as 32 characters in 24 packed bytes. The whole response data is
+            // decoded as the echoed note.
+            commandNumber = 17;
+            byte[] dataNote = PackedString.GetBytes(PackedString.GetTemplateString(additionalDeviceInfo.Note, 32));
+            request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber, dataNote)
+            };
+
+            isSuccessful &= SendRequestAndProcessResponse(request, (response) => {
+                string testNote = PackedString.GetString(response.CommunicationData);
+
+                newAdditionalInfo.Note = testNote;
+            });
+
+            if (isSuccessful)
+            {
+                return new WriteAdditionalDeviceInfoResponseMessage(isSuccessful) {
+                    NewAdditionalDeviceInfo = additionalDeviceInfo,
+                };
+            }
+            else
+            {
+                return new WriteAdditionalDeviceInfoResponseMessage(isSuccessful);
+            }
+        }
+
+        // Чтение параметров прибора.
+        public ReadMeasureResponseMessage ReadMeasure()
+        {
+            Measure measure = new Measure();
+
+            byte commandNumber = 01;
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber)
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                // In command 1, byte 0 is the unit code and bytes 1 to 4 hold the PV.
+                measure.PVValue = GetFloat(response.CommunicationData, 1);
+                measure.UnitCode = (UnitCode)response.CommunicationData[0];
+            });
+
+
+            commandNumber = 02;
+            request = new HartTransactionRequest(commandNumber) { CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber) };
+
+            isSuccessful &= SendRequestAndProcessResponse(request, (response) => {
+                // Command 2 carries two floats, at offsets 0 and 4.
+                measure.SourceValue = GetFloat(response.CommunicationData, 0); // Raw.
+                measure.Percent = GetFloat(response.CommunicationData, 4);
+            });
+
+
+            commandNumber = 14;
+            request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber)
+            };
+
+            isSuccessful &= SendRequestAndProcessResponse(request, (response) => {
+                // The sensor limits sit at offset 4 (max) and offset 8 (min). WriteMeasureSettings
+                // checks against the same offsets.
+                measure.SensorMax = GetFloat(response.CommunicationData, 4);
+                measure.SensorMin = GetFloat(response.CommunicationData, 8);
+            });
+
+
+            if (isSuccessful)
+            {
+                return new ReadMeasureResponseMessage(isSuccessful) {
+                    Measure = measure,
+                };
+            }
+
+            return new ReadMeasureResponseMessage(isSuccessful);
+        }
+
+        // Установка текущей петли.
+        public SetCurrentLoopValueResponseMessage SetCurrentLoopValue(float currentLoopValue)
+        {
+            float newCurrentLoopValue = 0.0f;
+
+
+            byte commandNumber = 40;
+            // The value is sent as a big-endian float. The device echo at offset 0 is what gets
+            // returned.
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber, BitConverter.GetBytes(currentLoopValue).Reverse().ToArray())
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                newCurrentLoopValue = GetFloat(response.CommunicationData, 0);
+            });
+
+
+            if (isSuccessful)
+            {
+                return new SetCurrentLoopValueResponseMessage(isSuccessful) {
+                    NewCurrentLoopValue = newCurrentLoopValue
+                };
+            }
+            else
+            {
+                return new SetCurrentLoopValueResponseMessage(isSuccessful);
+            }
+        }
+
+        // Чтение дополнительного статуса устройства.
+        public ReadAdditionalDeviceStatusResponseMessage ReadAdditionalDeviceStatus()
+        {
+            AdditionalDeviceStatus additionalDeviceStatus = null;
+
+            byte commandNumber = 48;
+            // The request carries nine zero bytes, and only bytes 0, 1 and 8 of the reply are
+            // used.
+            byte[] commandData = new byte[9];
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber, commandData)
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                byte statusDeviceSpecific0Value = response.CommunicationData[0];
+                byte statusDeviceSpecific1Value = response.CommunicationData[1];
+                byte statusStandartdized0Value = response.CommunicationData[8];
+
+                additionalDeviceStatus = CreateAdditionalDeviceStatus(statusDeviceSpecific0Value, statusDeviceSpecific1Value, statusStandartdized0Value);
+            });
+
+
+            if (isSuccessful)
+            {
+                return new ReadAdditionalDeviceStatusResponseMessage(isSuccessful) {
+                    AdditionalDeviceStatus = additionalDeviceStatus
+                };
+            }
+            else
+            {
+                return new ReadAdditionalDeviceStatusResponseMessage(isSuccessful);
+            }
+        }
+
+        // Перезагрузка устройства.
+        public RebootDeviceResponseMessage RebootDevice()
+        {
+            byte commandNumber = 42;
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber)
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request);
+
+            return new RebootDeviceResponseMessage(isSuccessful);
+        }
+
+        // Сброс устройства к заводским настройкам.
+        public ResetDeviceToFactoryResponseMessage ResetDeviceToFactory()
+        {
+            bool isResetComplete = false;
+
+
+            byte commandNumber = 206;
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber)
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                // The reset counts as complete only when the reply has no data bytes. On success
+                // the message carries this flag, so a successful reply with data reports false.
+                if (response.CommunicationData.Length == 0)
+                {
+                    isResetComplete = true;
+                }
+            });
+
+
+            if (isSuccessful)
+            {
+                return new ResetDeviceToFactoryResponseMessage(isResetComplete);
+            }
+            else
+            {
+                return new ResetDeviceToFactoryResponseMessage(isSuccessful);
+            }
+        }
+
+        // Запись пароля для защиты записи.
+        public WritePasswordResponseMessage WritePassword(uint password)
+        {
+            bool isWriteProtectionEnabled = false;
+
+
+
+            byte commandNumber = 213;
+            // The value goes out big-endian in 4 bytes, so 258 is sent as 00 00 01 02. Reply byte
+            // 0 follows the same 0, 1 or other rule as ReadWriteProtection.
+            byte[] passwordBytes = BitConverter.GetBytes(password).Reverse().ToArray();
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber, passwordBytes)
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                if (response.CommunicationData[0] == 0)
+                {
+                    isWriteProtectionEnabled = false;
+                }
+                else if (response.CommunicationData[0] == 1)
+                {
+                    isWriteProtectionEnabled = true;
+                }
+            });
+
+            if (isSuccessful)
+            {
+                return new WritePasswordResponseMessage(isSuccessful) {
+                    IsWriteProtectionEnabled = isWriteProtectionEnabled
+                };
+            }
+            else
+            {
+                return new WritePasswordResponseMessage(isSuccessful);
+            }
+        }
+
+        // Симуляция сенсоров.
+        public SetPvSimulationValueResponseMessage SetPvSimulationValue(bool enableSimulation, float value)
+        {
+            PvSimulation pvSimulation = new PvSimulation();
+
+            byte commandNumber = 229;
+            List<byte> commandData = new List<byte>();
+            // The request is the flag then the float, 5 bytes in all, and the value is sent even
+            // when simulation is switched off. In the echo, only 0x01 at offset 0 means active,
+            // and the float is at offset 1.
+            commandData.Add(enableSimulation ? (byte)1 : (byte)0);
+            commandData.AddRange(BitConverter.GetBytes(value).Reverse());
+            HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
+                CommunicationData = Methods.CreateCommunicationData(_preambuleCount, _isPrimaryMaster, _deviceAddressInternal, commandNumber, commandData.ToArray())
+            };
+
+            bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
+                pvSimulation.SimulationActive = (response.CommunicationData[0] == 0x01);
+                pvSimulation.PvValueInput.Value = GetFloat(response.CommunicationData, 1);
+            });
+
+
+            if (isSuccessful)
+            {
+                return new SetPvSimulationValueResponseMessage(isSuccessful) {
+                    PvSimulation = pvSimulation
+                };
+            }
+            else
+            {
+                return new SetPvSimulationValueResponseMessage(isSuccessful);
+            }
+        }
+
+        // Создание состояния устройства.
+        private AdditionalDeviceStatus CreateAdditionalDeviceStatus(
+            byte statusDeviceSpecific0Value,
+            byte statusDeviceSpecific1Value,
+            byte statusStandartdized0Value)
+        {
+            // Bits 0x40 and 0x80 of the first byte, 0x20 to 0x80 of the second, and 0x01, 0x10 and
+            // 0x40 of the third are not mapped.
+            AdditionalDeviceStatus result = new AdditionalDeviceStatus() {
+                PrimarySensitiveElementInShortCurcuit = ((statusDeviceSpecific0Value & 0x01) != 0),
+                PrimarySensitiveElementInOpenCurcuit = ((statusDeviceSpecific0Value & 0x02) != 0),
+                SecondarySensitiveElementInShortCurcuit = ((statusDeviceSpecific0Value & 0x04) != 0),
+                SecondarySensitiveElementInOpenCurcuit = ((statusDeviceSpecific0Value & 0x08) != 0),
+                ThermopairColdJunctionDisabled = ((statusDeviceSpecific0Value & 0x10) != 0),
+                CoreTemperatureOutOfRange = ((statusDeviceSpecific0Value & 0x20) != 0),
+
+                DeviceSettingsSectorDamaged = ((statusDeviceSpecific1Value & 0x01) != 0),
+                ReserveDeviceSettingsSectorDamaged = ((statusDeviceSpecific1Value & 0x02) != 0),
+                FactorySettingsSectorDamaged = ((statusDeviceSpecific1Value & 0x04) != 0),
+                SoftwareCrcError = ((statusDeviceSpecific1Value & 0x08) != 0),
+                MetrologicSoftwareCrcError = ((statusDeviceSpecific1Value & 0x10) != 0),
+
+                RomDamaged = ((statusStandartdized0Value & 0x02) != 0),
+                RamDamaged = ((statusStandartdized0Value & 0x04) != 0),
+                WatchdogWorked = ((statusStandartdized0Value & 0x08) != 0),
+                EnvironmentParametersOutOfRange = ((statusStandartdized0Value & 0x20) != 0),
+                WriteProtectionEnabled = ((statusStandartdized0Value & 0x80) != 0),
+            };
+
+            return result;
+        }
+
+        // Проверка полученного состояния.
+        private DeviceStatus CreateDeviceStatus(int deviceStatusValue)
+        {
+            // These are bits 7 down to 0 of the status byte that comes with each response. For
+            // example, 0x50 sets ConfigurationChanged and AdditionalDeviceStatusAvailable.
+            DeviceStatus result = new DeviceStatus() {
+                DeviceFaulty = ((deviceStatusValue & 0x80) != 0),
+                ConfigurationChanged = ((deviceStatusValue & 0x40) != 0),
+                ColdStart = ((deviceStatusValue & 0x20) != 0),
+                AdditionalDeviceStatusAvailable = ((deviceStatusValue & 0x10) != 0),
+                AnalogOutputFixed = ((deviceStatusValue & 0x08) != 0),
+                AnalogOutputInSaturation = ((deviceStatusValue & 0x04) != 0),
+                SecondaryVariableOutOfRange = ((deviceStatusValue & 0x02) != 0),
+                PrimaryVariableOutOfRange = ((deviceStatusValue & 0x01) != 0),
+            };
+
+            return result;
         }
     }
 }

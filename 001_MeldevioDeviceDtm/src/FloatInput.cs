@@ -19,7 +19,7 @@ namespace Meldevio.Device.Dtm
         /// <summary>
         /// Возвращает значение <see cref="float"/>.
         /// </summary>
-        public float FloatValue
+        public float Value
         {
             get { return _floatValue; }
             set

@@ -14,7 +14,7 @@ namespace Meldevio.Device.Dtm
             PvUpperValueInput = new FloatInput();
             PvDempferInput = new FloatInput();
             // Damping starts at 1 rather than 0.
-            PvDempferInput.FloatValue = 1f;
+            PvDempferInput.Value = 1f;
         }
 
         public TransferFunction TransferFunction

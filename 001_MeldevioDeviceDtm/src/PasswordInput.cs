@@ -78,6 +78,8 @@ namespace Meldevio.Device.Dtm
             }
         }
 
+        public string Error { get; }
+
         #endregion
     }
 }

@@ -6,7 +6,7 @@ namespace Meldevio.Device.Dtm
         {
             // Simulation value starts at 0, and simulation starts inactive.
             PvValueInput = new FloatInput();
-            PvValueInput.FloatValue = 0;
+            PvValueInput.Value = 0;
         }
 
         public bool SimulationActive

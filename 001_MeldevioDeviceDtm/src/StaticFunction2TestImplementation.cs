@@ -44,7 +44,7 @@ namespace Meldevio.Device.Dtm
                 string errorMsg = null;
                 // Starts as CommunicationError, so any failed step leaves that status in the
                 // result.
-                DeviceStatus result = new DeviceStatus(StatusFlag.CommunicationError);
+                Fdt.Datatypes.Hart.DeviceStatus result = new Fdt.Datatypes.Hart.DeviceStatus(StatusFlag.CommunicationError);
 
                 bool deviceOk = false;
                 Guid commRef = Guid.Empty;

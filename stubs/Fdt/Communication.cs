@@ -107,6 +107,22 @@ namespace Fdt.Communication.Hart
         public HartDeviceAddress DeviceAddress { get; }
     }
 
+    public class HartConnectRequest : ConnectRequest
+    {
+        public HartConnectRequest(Guid protocolId, Guid dtmSystemTag, HartDeviceAddress deviceAddress)
+        {
+            ProtocolId = protocolId;
+            DtmSystemTag = dtmSystemTag;
+            DeviceAddress = deviceAddress;
+        }
+
+        public Guid ProtocolId { get; }
+
+        public Guid DtmSystemTag { get; }
+
+        public HartDeviceAddress DeviceAddress { get; }
+    }
+
     public class HartDisconnectRequest : DisconnectRequest
     {
         public HartDisconnectRequest(Guid communicationReference) { CommunicationReference = communicationReference; }

@@ -96,6 +96,11 @@ namespace Fdt
         public FdtInvalidDataObjectException(string message) : base(message) { }
     }
 
+    public class FdtInvalidValueException : FdtException
+    {
+        public FdtInvalidValueException(string message) : base(message) { }
+    }
+
     public class FdtConfigurationErrorException : FdtException
     {
         public FdtConfigurationErrorException() { }

@@ -383,3 +383,20 @@ namespace Fdt.Dtm.CommonComponent.Contract.Topology
         public List<BusCategory> InitiallySupportedProtocols { get; }
     }
 }
+
+namespace Fdt.Datatypes.Hart
+{
+    public enum StatusFlag { NoError, CommunicationError }
+
+    /// <summary>
+    /// The state of a device as a static function reports it.
+    /// </summary>
+    public class DeviceStatus
+    {
+        public DeviceStatus(StatusFlag statusFlag) { StatusFlag = statusFlag; }
+
+        public StatusFlag StatusFlag { get; set; }
+
+        public override string ToString() => StatusFlag.ToString();
+    }
+}

@@ -96,6 +96,22 @@ namespace Fdt.Frame.StandIn
         }
 
         /// <summary>
+        /// Creates the [DtmStaticFunctionProvider] class of the assembly and initializes it with a
+        /// parent channel on a channel of the given communication DTM.
+        /// </summary>
+        public IDtmStaticFunction2 CreateStaticFunctionProvider(Assembly dtmAssembly, DtmInstance parent, string channelId = "channel0")
+        {
+            var providerType = dtmAssembly.GetTypes().Single(type => type.GetCustomAttribute<DtmStaticFunctionProviderAttribute>() != null);
+            var provider = (IDtmStaticFunction2)Activator.CreateInstance(providerType);
+            var operations = new DtmOperationController();
+            var parentChannel = new ParentChannel(operations);
+            parentChannel.Connect(parent, channelId);
+            provider.Initialize(Guid.NewGuid(), AppContext.BaseDirectory, new FrameLogger(this, providerType.Name), operations, parentChannel,
+                new Fdt.Dtm.Network.AddressInfo(Fdt.Hart.HartBasicInfo.ProtocolId), new FdtList<Fdt.Dtm.Network.NetworkDataItem>());
+            return provider;
+        }
+
+        /// <summary>
         /// Starts the DTM's communication and waits until the operations it started are done.
         /// </summary>
         public void GoOnline(DtmInstance dtm)
@@ -239,7 +255,7 @@ namespace Fdt.Frame.StandIn
     /// <summary>
     /// The DTM component the frame gives one DTM instance.
     /// </summary>
-    public class DtmInstance : IDtmComponent, IDtmFunctions, IRuntimeInformation, IDataset, IInstanceDataStore, ITransactionLock, IChannels, IDtmLogger
+    public class DtmInstance : IDtmComponent, IDtmFunctions, IRuntimeInformation, IDataset, IInstanceDataStore, ITransactionLock, IChannels
     {
         private readonly FrameApplication _frame;
         private readonly List<UiSession> _sessions = new List<UiSession>();
@@ -252,7 +268,8 @@ namespace Fdt.Frame.StandIn
             DeviceType = deviceType;
             DtmSystemGuiLabel = label;
             DtmSystemTag = Guid.NewGuid();
-            ParentChannel = new ParentChannel(this);
+            Logger = new FrameLogger(frame, label);
+            ParentChannel = new ParentChannel(Operations);
         }
 
         public IDeviceModel Model { get; }
@@ -281,6 +298,7 @@ namespace Fdt.Frame.StandIn
         {
             Parent = parent;
             ChannelId = channelId;
+            ParentChannel.Connect(parent, channelId);
         }
 
         internal void AddSession(UiSession session)
@@ -301,7 +319,7 @@ namespace Fdt.Frame.StandIn
 
         #region IDtmComponent
 
-        public IDtmLogger Logger => this;
+        public IDtmLogger Logger { get; }
 
         public IDtmOperationController DtmOperation => Operations;
 
@@ -409,12 +427,16 @@ namespace Fdt.Frame.StandIn
         {
             PublishedChannels = channels;
         }
+    }
 
-        #region IDtmLogger
-
+    /// <summary>
+    /// Writes a DTM's log lines through the frame; verbose lines only when the frame asks for them.
+    /// </summary>
+    internal sealed class FrameLogger(FrameApplication frame, string label) : IDtmLogger
+    {
         public void LogVerbose(object sender, string format, params object[] args)
         {
-            if (_frame.Verbose) Log("verbose", sender, format, args);
+            if (frame.Verbose) Log("verbose", sender, format, args);
         }
 
         public void LogInfo(object sender, string format, params object[] args) => Log("info", sender, format, args);
@@ -429,10 +451,8 @@ namespace Fdt.Frame.StandIn
         private void Log(string level, object sender, string format, object[] args)
         {
             var text = args == null || args.Length == 0 ? format : string.Format(format, args);
-            _frame.Write($"[{level}] {DtmSystemGuiLabel} {sender?.GetType().Name}: {text}");
+            frame.Write($"[{level}] {label} {sender?.GetType().Name}: {text}");
         }
-
-        #endregion
     }
 
     /// <summary>
@@ -440,17 +460,25 @@ namespace Fdt.Frame.StandIn
     /// disconnect to the parent's child communication with the child's channel id; a DTM without
     /// a parent DTM gets a channel whose connect and disconnect simply succeed.
     /// </summary>
-    internal sealed class ParentChannel(DtmInstance dtm) : IParentCommunicationChannel, IParentCommunication
+    internal sealed class ParentChannel(DtmOperationController operations) : IParentCommunicationChannel, IParentCommunication
     {
+        private string _channelId;
+
         public bool UseSequentialCommunication { get; set; }
 
         public IParentCommunication Communication => this;
 
-        private IChildCommunication Parent => dtm.Parent?.Model.ChildCommunicationChannel.Communication;
+        private IChildCommunication Parent { get; set; }
+
+        internal void Connect(DtmInstance parent, string channelId)
+        {
+            Parent = parent.Model.ChildCommunicationChannel.Communication;
+            _channelId = channelId;
+        }
 
         public IAsyncResult BeginConnect(ConnectRequest request, AbortCallback abortCallback, ProgressCallback progress = null, AsyncCallback callback = null, object asyncState = null)
         {
-            if (Parent != null) return Parent.BeginConnect(dtm.ChannelId, request, progress, abortCallback, callback, asyncState);
+            if (Parent != null) return Parent.BeginConnect(_channelId, request, progress, abortCallback, callback, asyncState);
             return Completed(new ConnectResponse(), callback, asyncState);
         }
 
@@ -468,7 +496,7 @@ namespace Fdt.Frame.StandIn
         public IAsyncResult BeginCommunicationRequest(FdtList<TransactionRequest> requests, Guid communicationReference, ProgressCallback<FdtList<TransactionResponse>> progress, AsyncCallback callback, object asyncState)
         {
             if (Parent == null) throw new FdtOperationFailedException("The DTM has no parent DTM to communicate through.");
-            return Parent.BeginCommunicationRequest(dtm.ChannelId, requests, communicationReference, progress, callback, asyncState);
+            return Parent.BeginCommunicationRequest(_channelId, requests, communicationReference, progress, callback, asyncState);
         }
 
         public FdtList<TransactionResponse> EndCommunicationRequest(IAsyncResult asyncResult)
@@ -478,7 +506,7 @@ namespace Fdt.Frame.StandIn
 
         public IAsyncResult BeginDisconnect(DisconnectRequest request, ProgressCallback progress = null, AsyncCallback callback = null, object asyncState = null)
         {
-            if (Parent != null) return Parent.BeginDisconnect(dtm.ChannelId, request, progress, callback, asyncState);
+            if (Parent != null) return Parent.BeginDisconnect(_channelId, request, progress, callback, asyncState);
             return Completed(new DisconnectResponse(), callback, asyncState);
         }
 
@@ -498,7 +526,7 @@ namespace Fdt.Frame.StandIn
         private IAsyncResult Completed<T>(T result, AsyncCallback callback, object asyncState)
         {
             var operation = new DtmOperation<T>("ParentChannel", context => result, callback, asyncState);
-            dtm.Operations.Start(operation, DtmOperationExecutionType.Synchronous);
+            operations.Start(operation, DtmOperationExecutionType.Synchronous);
             return operation;
         }
     }
@@ -537,7 +565,7 @@ namespace Fdt.Frame.StandIn
 
         public IDtmOperationController DtmOperation => _operations;
 
-        public IDtmLogger Logger => _dtm;
+        public IDtmLogger Logger => _dtm.Logger;
 
         public IFrameUi FrameUi => _frame;
 

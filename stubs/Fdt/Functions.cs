@@ -140,6 +140,33 @@ namespace Fdt.Dtm.Functions
     }
 }
 
+namespace Fdt.Dtm.Functions
+{
+    using Fdt.Dtm.CommonComponent.Contract;
+    using Fdt.Dtm.CommonComponent.Contract.DtmOperations;
+    using Fdt.Dtm.CommonComponent.Contract.Topology;
+    using Fdt.Dtm.Network;
+
+    /// <summary>
+    /// Marks a class whose static functions the frame can run without a DTM instance.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class DtmStaticFunctionProviderAttribute : Attribute
+    {
+    }
+
+    public interface IDtmStaticFunction2
+    {
+        void Initialize(Guid staticFunction2Tag, string dtmRootPath, IDtmLogger dtmLogger, IDtmOperationController dtmOperationController, IParentCommunicationChannel parentCommunicationChannel, AddressInfo deviceAddresses, FdtList<NetworkDataItem> networkDataItems);
+        IAsyncResult BeginExecute(int functionId, FdtList<FunctionArgument> parameters, ProgressCallback progress, AsyncCallback callback, object asyncState);
+        void CancelExecute(IAsyncResult asyncResult);
+        FunctionResult EndExecute(IAsyncResult asyncResult);
+        IAsyncResult BeginRelease(ProgressCallback progress, AsyncCallback callback, object asyncState);
+        void EndRelease(IAsyncResult asyncResult);
+        void PossibleDeadlockDetected(DtmDiagnosticInformation diagnosticInformation);
+    }
+}
+
 namespace Fdt.Dtm.DataAccess
 {
     public class DataInfo { }

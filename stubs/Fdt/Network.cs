@@ -117,7 +117,7 @@ namespace Fdt.Dtm.Network.Hart
     /// </summary>
     public class HartNetworkData
     {
-        public enum PollingAddressRangeSelection { Custom }
+        public enum PollingAddressRangeSelection { Custom, Address0To15, Address0To63 }
 
         public HartNetworkData(int systemDataSize) { SystemDataSize = systemDataSize; }
 

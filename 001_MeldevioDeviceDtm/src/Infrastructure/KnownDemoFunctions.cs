@@ -1,4 +1,4 @@
-using Meldevio.Dtm.Configuration;
+using Shared.Infrastructure;
 
 namespace Meldevio.Device.Dtm.Infrastructure
 {

@@ -1,4 +1,4 @@
-namespace PointCommunication.Dtm.Infrastructure
+namespace Shared.Infrastructure
 {
 
     using System.Collections.Generic;

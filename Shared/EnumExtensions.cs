@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Reflection;
 #endregion
 
-namespace Meldevio.Device.Dtm
+namespace Shared
 {
     /// <summary>
     /// Расширение метода EnumExtensions;

@@ -1,7 +1,7 @@
 using System.Runtime.Serialization;
 using Fdt.Dtm;
 
-namespace Meldevio.Device.Dtm.Messages
+namespace Shared.Messages
 {
     /// <summary>
     /// Base class for DTM response message with boolean success status.
