@@ -20,7 +20,7 @@ namespace Meldevio.Device.Dtm
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public uint AssemblyNumberValue
+        public uint Value
         {
             get { return _assemblyNumberValue; }
             // Setting the number rewrites the text field, which notifies the view.

@@ -15,7 +15,7 @@ namespace Meldevio.Device.Dtm
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public uint PasswordValue
+        public uint Value
         {
             get
             {

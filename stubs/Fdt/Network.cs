@@ -133,7 +133,7 @@ namespace Fdt.Dtm.Network.Hart
 
     public enum UnitCode { }
 
-    public enum TransferFunction { }
+    public enum TransferFunction { Linear = 0, SquareRoot = 1 }
 }
 
 namespace Fdt.Dtm.Hart

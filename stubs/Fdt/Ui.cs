@@ -53,18 +53,12 @@ namespace Fdt.Deployment
 {
     public enum UiControlType { Wpf, Fdt }
 
-    public enum enDtmUserInterfaceFunctionControlType { Dtm }
-
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class DtmUserInterfaceFunctionAttribute : Attribute
     {
         public DtmUserInterfaceFunctionAttribute(int functionId) { FunctionId = functionId; }
 
-        public DtmUserInterfaceFunctionAttribute(enDtmUserInterfaceFunctionControlType controlType) { ControlType = controlType; }
-
         public int FunctionId { get; }
-
-        public enDtmUserInterfaceFunctionControlType ControlType { get; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -31,7 +31,7 @@ namespace Meldevio.Dtm.UserInterface.Converters
                     return "..\\Images\\MELDEVIO_P_Pi.png";
                 case BodyType.T_Ti:
                     return "..\\Images\\MELDEVIO_T_Ti.png";
-                case BodyType.W:
+                case BodyType.Selreno:
                     return "..\\Images\\MELDEVIO_W.png";
                 // Body types without a listed picture give null, not a path.
                 default:

@@ -19,15 +19,15 @@ namespace Meldevio.Dtm.UserInterface.Converters
                 var refCond = (bool)values[1];
                 switch (deviceId)
                 {
-                    case DeviceId.PE:
-                    // PE and PEU share both names; the flag alone picks between them.
-                    case DeviceId.PEU:
+                    case DeviceId.PhE02:
+                    // PhE02 and PhE04 share both names; the flag alone picks between them.
+                    case DeviceId.PhE04:
                         return refCond ? @"ПИ-001-УПЕ" : @"ПИ-001-ПЕ";
-                    case DeviceId.PS:
-                    case DeviceId.PSU:
+                    case DeviceId.PhE01:
+                    case DeviceId.PhE03:
                         return refCond ? @"ПИ-001-УПС" : @"ПИ-001-ПС";
-                    // PU has a single name whatever the flag says.
-                    case DeviceId.PU:
+                    // Pi002 has a single name whatever the flag says.
+                    case DeviceId.Pi002:
                         return @"ПИ-001-УП";
                     default:
                         return null;

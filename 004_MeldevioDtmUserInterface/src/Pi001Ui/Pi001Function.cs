@@ -21,7 +21,7 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
     /// UI function for the ПИ-001 variants. It turns user actions into request messages and writes
     /// the device's replies back into the view model.
     /// </summary>
-    [DtmUserInterfaceFunction(enDtmUserInterfaceFunctionControlType.Dtm)]
+    [DtmUserInterfaceFunction(1)]
     [DtmUserInterfaceFunctionControl(UiControlType.Fdt)]
     public class Pi001Function : DeviceUiFunction
     {
@@ -81,23 +81,23 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
             switch (deviceName)
             {
                 case "ПИ-001-ПЕ/УПЕ HART 7":
-                    deviceId = DeviceId.DevMeldevio_Pe_Upe_Hart7;
+                    deviceId = DeviceId.PhE04;
                     break;
 
                 case "ПИ-001-ПЕ/УПЕ HART 5":
-                    deviceId = DeviceId.DevMeldevio_Pe_Upe_Hart5;
+                    deviceId = DeviceId.PhE02;
                     break;
 
                 case "ПИ-001-ПС/УПС HART 5":
-                    deviceId = DeviceId.DevMeldevio_Ps_Ups_Hart5;
+                    deviceId = DeviceId.PhE01;
                     break;
 
                 case "ПИ-001-ПС/УПС HART 7":
-                    deviceId = DeviceId.DevMeldevio_Ps_Ups_Hart7;
+                    deviceId = DeviceId.PhE03;
                     break;
 
                 case "ПИ-001-УП":
-                    deviceId = DeviceId.DevMeldevio_Up;
+                    deviceId = DeviceId.Pi002;
                     break;
 
                 default:
@@ -440,8 +440,8 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
                     _viewModelInternal.AdditionalDeviceSettings2,
                     _ =>
                     {
-                        if (_viewModelInternal.DeviceId == DeviceId.DevMeldevio_Pe_Upe_Hart5 ||
-                            _viewModelInternal.DeviceId == DeviceId.DevMeldevio_Pe_Upe_Hart7)
+                        if (_viewModelInternal.DeviceId == DeviceId.PhE02 ||
+                            _viewModelInternal.DeviceId == DeviceId.PhE04)
                         {
                             // After a reboot or factory reset, only the ПЕ/УПЕ variants re-read
                             // the cold-junction state. Through ReadColdJunctionState that read
@@ -473,8 +473,8 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
                     _viewModelInternal.AdditionalDeviceSettings2,
                     _ =>
                     {
-                        if (_viewModelInternal.DeviceId == DeviceId.DevMeldevio_Pe_Upe_Hart5 ||
-                        _viewModelInternal.DeviceId == DeviceId.DevMeldevio_Pe_Upe_Hart7)
+                        if (_viewModelInternal.DeviceId == DeviceId.PhE02 ||
+                        _viewModelInternal.DeviceId == DeviceId.PhE04)
                         {
                             ReadColdJunctionState();
                         }

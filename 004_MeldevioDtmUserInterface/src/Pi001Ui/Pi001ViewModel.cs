@@ -1,3 +1,4 @@
+using Fdt.Dtm.Network.Hart;
 using Meldevio.Device.Dtm;
 using Meldevio.Device.Dtm.ParametersViewModel;
 using Shared;
@@ -131,21 +132,21 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
         }
 
         /// <summary>
-        /// PcTm and PcIm get 16 polling addresses. Mp001, Mp204 and Mp201 get 64.
+        /// PhE02 and PhE01 get 16 polling addresses. PhE04, PhE03 and Pi002 get 64.
         /// </summary>
         private static IEnumerable<byte> GetPollingAddressesList(DeviceId deviceId)
         {
             int itemCount;
             switch (deviceId)
             {
-                case DeviceId.PcTm:
-                case DeviceId.PcIm:
+                case DeviceId.PhE02:
+                case DeviceId.PhE01:
                     itemCount = 16;
                     break;
 
-                case DeviceId.Mp001:
-                case DeviceId.Mp204:
-                case DeviceId.Mp201:
+                case DeviceId.PhE04:
+                case DeviceId.PhE03:
+                case DeviceId.Pi002:
                     itemCount = 64;
                     break;
 
@@ -166,11 +167,11 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
         {
             switch (deviceId)
             {
-                case DeviceId.PcTm:
-                case DeviceId.PcIm:
-                case DeviceId.Mp001:
-                case DeviceId.Mp204:
-                case DeviceId.Mp201:
+                case DeviceId.PhE02:
+                case DeviceId.PhE01:
+                case DeviceId.PhE04:
+                case DeviceId.PhE03:
+                case DeviceId.Pi002:
                     return new List<AlarmLevel> { AlarmLevel.Disabled, AlarmLevel.Enabled };
 
                 default:
@@ -179,37 +180,37 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
         }
 
         /// <summary>
-        /// Mp001 allows only the one thermocouple scheme, and PcTm, PcIm and Mp204 allow only the
-        /// two-wire scheme. Only Mp201 offers the full set.
+        /// PhE04 allows only the one thermocouple scheme, and PhE02, PhE01 and PhE03 allow only the
+        /// two-wire scheme. Only Pi002 offers the full set.
         /// </summary>
         private static IEnumerable<SensorConnectionScheme> GetSensorConnectionSchemeList(DeviceId deviceId)
         {
             switch (deviceId)
             {
-                case DeviceId.Mp001:
+                case DeviceId.PhE04:
                     return new List<SensorConnectionScheme>
                     {
-                        SensorConnectionScheme.Thermocouples2_1Together
+                        SensorConnectionScheme.TC2
                     };
 
-                case DeviceId.PcTm:
-                case DeviceId.PcIm:
-                case DeviceId.Mp204:
+                case DeviceId.PhE02:
+                case DeviceId.PhE01:
+                case DeviceId.PhE03:
                     return new List<SensorConnectionScheme>
                     {
-                        SensorConnectionScheme.Rt2Wire
+                        SensorConnectionScheme.TR2
                     };
 
-                case DeviceId.Mp201:
+                case DeviceId.Pi002:
                     return new List<SensorConnectionScheme>
                     {
-                        SensorConnectionScheme.Rt2Wire,
-                        SensorConnectionScheme.Rt3Wire,
-                        SensorConnectionScheme.Rt4Wire,
-                        SensorConnectionScheme.Thermocouples2_1Together,
-                        SensorConnectionScheme.Thermocouples2_1Diferen,
-                        SensorConnectionScheme.Thermocouple3Wire,
-                        SensorConnectionScheme.Thermocouple2Wire
+                        SensorConnectionScheme.TR2,
+                        SensorConnectionScheme.TR3,
+                        SensorConnectionScheme.TR4,
+                        SensorConnectionScheme.TC2,
+                        SensorConnectionScheme.TR22,
+                        SensorConnectionScheme.TC_Ext,
+                        SensorConnectionScheme.TC
                     };
 
                 default:
@@ -218,58 +219,57 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
         }
 
         /// <summary>
-        /// PcTm and Mp001 share the thermocouple list, and PcIm and Mp204 share the
+        /// PhE02 and PhE04 share the thermocouple list, and PhE01 and PhE03 share the
         /// resistance-style list.
         /// </summary>
         private static IEnumerable<SensorType> GetSensorTypeList(DeviceId deviceId)
         {
             switch (deviceId)
             {
-                case DeviceId.PcTm:
-                case DeviceId.Mp001:
+                case DeviceId.PhE02:
+                case DeviceId.PhE04:
                     return new List<SensorType>
                     {
-                        SensorType.Type_R,
-                        SensorType.Type_S,
-                        SensorType.Type_B,
-                        SensorType.Type_J,
-                        SensorType.Type_T,
-                        SensorType.Type_E,
-                        SensorType.Type_K,
-                        SensorType.Type_N,
-                        SensorType.Type_A_1,
-                        SensorType.Type_A_2,
-                        SensorType.Type_A_3,
-                        SensorType.Type_L,
-                        SensorType.Type_M_DIN,
-                        SensorType.Type_M_SIP
+                        SensorType.PPR,
+                        SensorType.PPS,
+                        SensorType.PRB,
+                        SensorType.GKG,
+                        SensorType.MKT,
+                        SensorType.XKE,
+                        SensorType.XAK,
+                        SensorType.HHN,
+                        SensorType.A1,
+                        SensorType.A2,
+                        SensorType.A3,
+                        SensorType.XKL,
+                        SensorType.MKM
                     };
 
-                case DeviceId.PcIm:
-                case DeviceId.Mp204:
+                case DeviceId.PhE01:
+                case DeviceId.PhE03:
                     return new List<SensorType>
                     {
-                        SensorType.Type_A_1,
-                        SensorType.Pt100_50,
-                        SensorType.Cu50_50,
-                        SensorType.Cu100_50,
-                        SensorType.jHam_66_Pt100_50,
-                        SensorType.jHam_66_Pt1000_500,
-                        SensorType.HamBur_100_Hcp,
-                        SensorType.HamBur_500_Hcp,
-                        SensorType.HamBur_1000_Hcp,
-                        SensorType.Vdo_120_150,
-                        SensorType.HamBur_500_Tc215,
-                        SensorType.HamBur_1000_Tc215,
-                        SensorType.HamBur_100_Tc215,
-                        SensorType.Hcp_Tc215_Hcp_134_23,
-                        SensorType.Hcp_Tc215_Pt_500
+                        SensorType.A1,
+                        SensorType.Pt100,
+                        SensorType.M50,
+                        SensorType.M100,
+                        SensorType.P100,
+                        SensorType.P1000,
+                        SensorType.Ni100,
+                        SensorType.Ni500,
+                        SensorType.Ni1000,
+                        SensorType.Resistance,
+                        SensorType.P500,
+                        SensorType.Pt1000,
+                        SensorType.P50,
+                        SensorType.Pt50,
+                        SensorType.Pt500
                     };
 
-                case DeviceId.Mp201:
-                    // Mp201 offers every SensorType member except NotDefine. A member added to the
+                case DeviceId.Pi002:
+                    // Pi002 offers every SensorType member except Nothing. A member added to the
                     // enum shows up for this model automatically.
-                    return Enum.GetValues(typeof(SensorType)).Cast<SensorType>().Except(new List<SensorType> { SensorType.NotDefine }).ToList();
+                    return Enum.GetValues(typeof(SensorType)).Cast<SensorType>().Except(new List<SensorType> { SensorType.Nothing }).ToList();
 
                 default:
                     throw new ArgumentOutOfRangeException(nameof(deviceId));
@@ -283,11 +283,11 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
         {
             switch (deviceId)
             {
-                case DeviceId.PcTm:
-                case DeviceId.PcIm:
-                case DeviceId.Mp204:
-                case DeviceId.Mp001:
-                case DeviceId.Mp201:
+                case DeviceId.PhE02:
+                case DeviceId.PhE01:
+                case DeviceId.PhE03:
+                case DeviceId.PhE04:
+                case DeviceId.Pi002:
                     return new List<TransferFunction>
                     {
                         TransferFunction.Linear,
@@ -364,12 +364,12 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
             _function.ReadMeasure();
             _function.ReadMeasureSettings();
             // Only these models read the cold junction state, and only the models on the next
-            // check read Kvd parameters. Mp201 is in both sets. A new DeviceId must be added to
+            // check read Kvd parameters. Pi002 is in both sets. A new DeviceId must be added to
             // whichever checks apply.
-            if (DeviceId == DeviceId.PcIm || DeviceId == DeviceId.Mp204 || DeviceId == DeviceId.Mp201)
+            if (DeviceId == DeviceId.PhE01 || DeviceId == DeviceId.PhE03 || DeviceId == DeviceId.Pi002)
                 _function.ReadColdJunctionState();
             _function.ReadSensorSettings();
-            if (DeviceId == DeviceId.PcTm || DeviceId == DeviceId.Mp001 || DeviceId == DeviceId.Mp201)
+            if (DeviceId == DeviceId.PhE02 || DeviceId == DeviceId.PhE04 || DeviceId == DeviceId.Pi002)
                 _function.ReadKvdFunctionParameters();
             _function.ReadAlarmSettings();
             _function.ReadWriteProtection();

@@ -10,7 +10,7 @@ using Fdt.Dtm.Functions;
 using Fdt.Dtm.Ui;
 
 
-namespace PointCommunication.Dtm.UserInterface
+namespace Shared
 {
     /// <summary>
     /// Interface definition for User Interface Functions (UIF). Has to be implemented by the user to create a UIF under FDT.

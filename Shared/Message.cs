@@ -2,7 +2,7 @@
 using System;
 #endregion
 
-namespace Meldevio.Device.Dtm
+namespace Shared
 {
     /// <summary>
     /// Message.
