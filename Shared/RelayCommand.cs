@@ -29,6 +29,5 @@ namespace Shared
         {
             _execute(parameter);
         }
-
     }
 }
