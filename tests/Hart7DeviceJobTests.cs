@@ -217,13 +217,21 @@ namespace DtmSuite.Tests
         }
 
         [Fact]
-        public void Static_function_48_reports_a_communication_error_for_its_empty_request()
+        public void Static_function_48_reports_no_error_until_the_device_reports_status()
         {
             var provider = chain.Frame.CreateStaticFunctionProvider(typeof(DeviceModel).Assembly, chain.Communication);
+            string Run() => provider.EndExecute(provider.BeginExecute(48, new FdtList<FunctionArgument>(), (progress, state) => { }, null, null)).ResultParameters.Single().Value;
 
-            var result = provider.EndExecute(provider.BeginExecute(48, new FdtList<FunctionArgument>(), (progress, state) => { }, null, null));
-
-            Assert.Equal((1, "CommunicationError"), (result.ResultParameters.Single().Id, result.ResultParameters.Single().Value));
+            Assert.Equal("NoError", Run());
+            chain.Send<ChangeColdJunctionStateResponseMessage>(new ChangeColdJunctionStateRequestMessage(false));
+            try
+            {
+                Assert.Equal("CommunicationError", Run());
+            }
+            finally
+            {
+                chain.Send<ChangeColdJunctionStateResponseMessage>(new ChangeColdJunctionStateRequestMessage(true));
+            }
         }
     }
 }

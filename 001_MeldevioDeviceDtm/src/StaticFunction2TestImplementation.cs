@@ -14,6 +14,7 @@ using Fdt.Dtm.Network.Hart.Commands.Common;
 using Fdt.Communication.Hart;
 using Fdt.Datatypes.Hart;
 using Fdt.Dtm.Network.Hart;
+using Shared.Infrastructure;
 
 
 namespace Meldevio.Device.Dtm
@@ -50,7 +51,8 @@ namespace Meldevio.Device.Dtm
                 Guid commRef = Guid.Empty;
 
                 // Connects with polling address 0 and fixed tags.
-                ConnectRequest connectRequest = new HartConnectRequest(Fdt.Hart.HartBasicInfo.ProtocolId, Guid.Empty, new HartDeviceAddress(0, "SHORTTAG", "Long Tag", default(HartDeviceAddress.AddressingModeSelection), new HartLongAddress()));
+                var deviceAddress = new HartDeviceAddress(0, "SHORTTAG", "Long Tag", HartDeviceAddress.AddressingModeSelection.PollingAddress, new HartLongAddress());
+                ConnectRequest connectRequest = new HartConnectRequest(Fdt.Hart.HartBasicInfo.ProtocolId, Guid.Empty, deviceAddress);
 
                 try
                 {
@@ -68,14 +70,15 @@ namespace Meldevio.Device.Dtm
                 {
                     FdtList<TransactionRequest> requests = new FdtList<TransactionRequest>();
                     // Sends HART command 48 as the only request.
-                    requests.Add(new HartTransactionRequest(48));
+                    requests.Add(new HartTransactionRequest(48) { CommunicationData = Methods.CreateCommunicationData(5, true, deviceAddress, 48) });
                     try
                     {
                         var commsyncAsyncResult = _parentCommunicationChannel.Communication.BeginCommunicationRequest(requests, commRef, null, null, null);
                         var commSyncResponse = _parentCommunicationChannel.Communication.EndCommunicationRequest(commsyncAsyncResult);
-                        // The device counts as OK only when the transaction reports no error and
-                        // every byte of the reply data is zero.
-                        if (((HartTransactionResponse)commSyncResponse[0]).ErrorInformation.Error == CommunicationErrors.NoError)
+                        // The device counts as OK only when the transaction reports no error (a
+                        // reply without error information has none) and every byte of the reply
+                        // data is zero.
+                        if ((((HartTransactionResponse)commSyncResponse[0]).ErrorInformation?.Error ?? CommunicationErrors.NoError) == CommunicationErrors.NoError)
                         {
                             deviceOk = true;
                             Array.ForEach(((HartTransactionResponse)commSyncResponse[0]).CommunicationData, x => { if(x != 0) deviceOk = false; });
