@@ -49,6 +49,18 @@ namespace DtmSuite.Tests
         }
 
         [Fact]
+        public void Removed_from_the_channel_it_frees_it_for_another_child_and_a_dtm_not_on_it_is_refused()
+        {
+            var communication = _frame.CreateDtm(typeof(PointCommunication.Dtm.DeviceModel).Assembly, Guid.NewGuid());
+            var device = _frame.CreateDtm(DeviceAssembly, DeviceChain.DeviceTypes["PhE03"]);
+            _frame.AddChild(communication, device);
+
+            Assert.True(_frame.RemoveChild(communication, device));
+            Assert.True(_frame.AddChild(communication, _frame.CreateDtm(DeviceAssembly, DeviceChain.DeviceTypes["PhE01"])));
+            Assert.False(_frame.RemoveChild(communication, device));
+        }
+
+        [Fact]
         public void The_communication_dtm_refuses_a_device_type_it_does_not_name()
         {
             var communication = _frame.CreateDtm(typeof(PointCommunication.Dtm.DeviceModel).Assembly, Guid.NewGuid());

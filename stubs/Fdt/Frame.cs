@@ -96,6 +96,23 @@ namespace Fdt.Frame.StandIn
         }
 
         /// <summary>
+        /// Removes a device DTM from a channel of its communication DTM through the parent's
+        /// sub-topology: validate, tell the parent the child is removed, then drop the link.
+        /// Returns false when the parent refuses the removal.
+        /// </summary>
+        public bool RemoveChild(DtmInstance parent, DtmInstance child, string channelId = "channel0")
+        {
+            var subTopology = parent.Model.ChildCommunicationChannel.SubTopology;
+            if (!subTopology.EndValidateRemoveChild(subTopology.BeginValidateRemoveChild(channelId, child.DtmSystemTag, null, null)))
+            {
+                return false;
+            }
+            subTopology.EndChildRemoved(subTopology.BeginChildRemoved(channelId, child.DtmSystemTag, null, null));
+            child.SetParent(null, null);
+            return true;
+        }
+
+        /// <summary>
         /// Creates the [DtmStaticFunctionProvider] class of the assembly and initializes it with a
         /// parent channel on a channel of the given communication DTM.
         /// </summary>
@@ -472,7 +489,7 @@ namespace Fdt.Frame.StandIn
 
         internal void Connect(DtmInstance parent, string channelId)
         {
-            Parent = parent.Model.ChildCommunicationChannel.Communication;
+            Parent = parent?.Model.ChildCommunicationChannel.Communication;
             _channelId = channelId;
         }
 
