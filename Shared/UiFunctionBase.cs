@@ -61,7 +61,7 @@ namespace Shared
             get { return _dtmSystemGuiLabel; }
             set
             {
-                if (string.IsNullOrEmpty(_dtmSystemGuiLabel))
+                if (string.IsNullOrEmpty(value))
                 {
                     throw new ArgumentNullException("DtmSystemGuiLabel");
                 }

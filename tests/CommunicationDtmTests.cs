@@ -1,5 +1,8 @@
 using System;
 using System.Linq;
+using System.Threading;
+using Fdt;
+using Fdt.Dtm.DataAccess;
 using Fdt.Dtm.Functions;
 using Fdt.Frame.StandIn;
 using PointCommunication.Dtm.Messages;
@@ -34,6 +37,32 @@ namespace DtmSuite.Tests
 
             Assert.Equal((200, "Открыть окно Point Communication", true), (function.FunctionId, function.Label, function.Enabled));
             Assert.Equal(200, _dtm.PublishedFunctions.DefaultFunctionId);
+        }
+
+        [Fact]
+        public void Its_data_services_and_static_release_call_back_with_their_state_when_done()
+        {
+            var model = _dtm.Model;
+            var begins = new Func<AsyncCallback, IAsyncResult>[]
+            {
+                callback => model.DeviceData.BeginGetDataInfo(null, callback, "state"),
+                callback => model.DeviceData.BeginRead(new FdtList<ReadRequest>(), null, callback, "state"),
+                callback => model.DeviceData.BeginWrite(new FdtList<WriteRequest>(), null, callback, "state"),
+                callback => model.InstanceData.BeginGetDataInfo(null, callback, "state"),
+                callback => model.InstanceData.BeginRead(new FdtList<ReadRequest>(), null, callback, "state"),
+                callback => model.InstanceData.BeginWrite(new FdtList<WriteRequest>(), null, callback, "state"),
+                callback => ((IStaticFunction)model).BeginRelease(null, callback, "state"),
+            };
+
+            foreach (var begin in begins)
+            {
+                using var called = new ManualResetEventSlim();
+                object state = null;
+                begin(result => { state = result.AsyncState; called.Set(); });
+
+                Assert.True(called.Wait(TimeSpan.FromSeconds(5)));
+                Assert.Equal("state", state);
+            }
         }
 
         [Fact]

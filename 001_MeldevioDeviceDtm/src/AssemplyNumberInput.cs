@@ -56,10 +56,11 @@ namespace Meldevio.Device.Dtm
                         result = "Входными данными может являться только целое число без знака.";
                         return result;
                     }
-                    // Values up to and including 16777216 pass, and anything larger is rejected.
-                    if (buff > 16777216)
+                    // Values up to and including 16777215 (2^24 - 1) pass, and anything larger is
+                    // rejected.
+                    if (buff > 16777215)
                     {
-                        result = "Значение не может быть больше 16777216 (24-битного числа).";
+                        result = "Значение не может быть больше 16777215 (24-битного числа).";
                         return result;
                     }
                     _assemblyNumberValue = buff;

@@ -23,9 +23,9 @@ namespace Meldevio.Device.Dtm
             set
             {
                 _setCurrentLoopValue = value;
-                // The text is written straight to the field with the invariant culture, so it
-                // parses back through the indexer.
-                _setCurrentLoopValueInput = value.ToString(CultureInfo.InvariantCulture);
+                // The text is written with the invariant culture, so it parses back through the
+                // indexer, and through the property, so the view is notified.
+                SetCurrentLoopValueInput = value.ToString(CultureInfo.InvariantCulture);
             }
         }
 

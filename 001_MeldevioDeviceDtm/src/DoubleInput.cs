@@ -19,10 +19,9 @@ namespace Meldevio.Device.Dtm
             set
             {
                 _value = value;
-                // ToString uses the current culture, so commas are turned into dots. The text then
-                // parses again under InvariantCulture in Validate; for example "21,5" becomes
-                // "21.5".
-                this.Input = value.ToString().Replace(',', '.');
+                // The text is written with the invariant culture, so it parses again under
+                // InvariantCulture in Validate; for example 21,5 becomes "21.5".
+                this.Input = value.ToString(CultureInfo.InvariantCulture);
             }
         }
         public string Input
@@ -33,7 +32,7 @@ namespace Meldevio.Device.Dtm
             }
             set
             {
-                SetAndNotifyProperty(ref _input, value, "Value");
+                SetAndNotifyProperty(ref _input, value);
             }
         }
 
@@ -51,14 +50,13 @@ namespace Meldevio.Device.Dtm
                 {
                     return "Входными данными может являться только число типа double.";
                 }
-                // When a validator is set, its result is returned and _value is not updated from
-                // the parsed text. A valid Input updates Value directly only when no validator is
-                // set.
+                // When a validator is set, its result is returned, and _value is updated from the
+                // parsed text only when the validator accepts it (returns null).
                 if (_validator != null)
                 {
                     validationResult = _validator(newValue);
                 }
-                else
+                if (validationResult == null)
                 {
                     _value = newValue;
                 }

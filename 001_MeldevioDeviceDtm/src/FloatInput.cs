@@ -25,10 +25,10 @@ namespace Meldevio.Device.Dtm
             set
             {
                 _floatValue = value;
-                // ToString uses the current culture. Swapping ',' for '.' lets the
-                // invariant-culture parse in the indexer read it back, so 1,5 becomes "1.5". This
-                // goes through the property, so change notification is raised.
-                FloatValueInput = value.ToString().Replace(',', '.');
+                // The text is written with the invariant culture, so the invariant-culture parse
+                // in the indexer reads it back; 1,5 becomes "1.5". This goes through the
+                // property, so change notification is raised.
+                FloatValueInput = value.ToString(CultureInfo.InvariantCulture);
             }
         }
 

@@ -48,6 +48,7 @@ namespace Meldevio.Device.Dtm
                 Fdt.Datatypes.Hart.DeviceStatus result = new Fdt.Datatypes.Hart.DeviceStatus(StatusFlag.CommunicationError);
 
                 bool deviceOk = false;
+                bool connected = false;
                 Guid commRef = Guid.Empty;
 
                 // Connects with polling address 0 and fixed tags.
@@ -59,6 +60,7 @@ namespace Meldevio.Device.Dtm
                     var connectAsyncResult = _parentCommunicationChannel.Communication.BeginConnect(connectRequest, x => { }, progress, null, null);
                     var connectResponse = _parentCommunicationChannel.Communication.EndConnect(connectAsyncResult);
                     commRef = connectResponse.CommunicationReference;
+                    connected = true;
                 }
                 catch (Exception ex)
                 {
@@ -92,8 +94,9 @@ namespace Meldevio.Device.Dtm
                     }
                 }
                 
-                // Disconnect is skipped after a connect or communication failure.
-                if (errorMsg == null)
+                // Disconnect is skipped only after a connect failure; a communication failure still
+                // releases the connection.
+                if (connected)
                 {
                     try
                     {

@@ -97,16 +97,13 @@ namespace PointCommunication.Dtm
                         try
                         {
                             var getDtmOp = DtmComponent.FrameApplication.Topology.BeginGetDtm(childDtmGuid, null, null);
-                            var childDtm = DtmComponent.FrameApplication.Topology.EndGetDtm(getDtmOp);
+                            // Each child proxy is disposed after use, also when sending throws
+                            // and that child makes the result false.
+                            using var childDtm = DtmComponent.FrameApplication.Topology.EndGetDtm(getDtmOp);
                             var requestMessage = new GoOnlineRequestMessage();
                             var sendMessageOp = childDtm.DtmMessaging.BeginSendMessages(
                                 new FdtList<DtmRequestMessage> { requestMessage }, null, null, null);
                             childDtm.DtmMessaging.EndSendMessages(sendMessageOp);
-
-                            // Each child proxy is disposed after use. If an exception is thrown
-                            // earlier, Dispose is skipped and that child just makes the result
-                            // false.
-                            childDtm.Dispose();
                         }
                         catch
                         {

@@ -3,7 +3,7 @@ namespace PointCommunication.Dtm
     using PointCommunication.Dtm.Infrastructure;
 
     /// <summary>
-    /// Both functions share id 1, so matching by id cannot tell them apart.
+    /// Each function has its own id, so matching by id tells them apart.
     /// </summary>
     internal static class KnownFunctions
     {
@@ -13,7 +13,7 @@ namespace PointCommunication.Dtm
             "Tries to connect all child DTMs.");
 
         public static readonly DtmFunction GetChildNodesCommandFunction = new DtmFunction(
-            1,
+            2,
             "Execute GetChildNodes",
             "Calls GetChildNodes.");
     }

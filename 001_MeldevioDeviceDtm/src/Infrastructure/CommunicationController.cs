@@ -4,6 +4,7 @@ namespace Meldevio.Device.Dtm.Infrastructure
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Linq;
+    using System.Runtime.ExceptionServices;
     using System.Threading;
 
     using Fdt;
@@ -104,7 +105,17 @@ namespace Meldevio.Device.Dtm.Infrastructure
                                         // StopCommunication may return before it is finished;
                                         // completion is signalled only when the finish action
                                         // runs, which can be later from the disconnect callback.
-                                        this.StopCommunication(progress, () => this.FinishStopCommunication());
+                                        try
+                                        {
+                                            this.StopCommunication(progress, () => this.FinishStopCommunication());
+                                        }
+                                        catch (Exception)
+                                        {
+                                            // A stop that fails frees the slot again, so a later
+                                            // stop request can run.
+                                            Interlocked.CompareExchange(ref this._StopCommunicationOperation, null, currentOperation);
+                                            throw;
+                                        }
                                     }, 
                                     callback, 
                                     asyncState);
@@ -563,7 +574,8 @@ namespace Meldevio.Device.Dtm.Infrastructure
                                  {
                                      // Disconnect is repeated while CanDisconnect holds, so every
                                      // connection still counted is taken down before the stop
-                                     // finishes.
+                                     // finishes; each Disconnect takes one reference off, even
+                                     // when it fails.
                                      while (this.CanDisconnect)
                                      {
                                          this.Disconnect(true, true);
@@ -629,6 +641,9 @@ namespace Meldevio.Device.Dtm.Infrastructure
             var asyncConnectCallback = new AsyncCallback(
                 handle =>
                 {
+                    // Set when EndConnect fails or is cancelled; rethrown once a pending stop is
+                    // handled.
+                    ExceptionDispatchInfo connectFailure = null;
                     try
                     {
                         // Valid only after BeginConnect has returned and stored the handle; a
@@ -639,15 +654,14 @@ namespace Meldevio.Device.Dtm.Infrastructure
                         this.Logger.LogVerbose(this, "Connect - BeginConnect Callback - call EndConnect to parent channel ({0})", GetCommunicationState());
                         responseConnect = this.ParentChannel.Communication.EndConnect(handle);
                         _ParentConnectOperationHandle = null;
-                        if(responseConnect != null)
-                        {
-                            // Every successful connect adds its reference; the list is what tells
-                            // how many connections to the parent are open.
-                            CommunicationReference.Add(responseConnect.CommunicationReference);
-                        }
-
                         lock (this._SyncObject)
                         {
+                            if(responseConnect != null)
+                            {
+                                // Every successful connect adds its reference; the list is what tells
+                                // how many connections to the parent are open.
+                                CommunicationReference.Add(responseConnect.CommunicationReference);
+                            }
                             this._ConnectInProgress = false;
                             this._ConnectionStarted = true;
                         }
@@ -660,9 +674,9 @@ namespace Meldevio.Device.Dtm.Infrastructure
                             this._ConnectInProgress = false;
                         }
                         this.Logger.LogError(this, ex, "Connect - BeginConnect Callback - EndConnect to parent channel cancelled ({0})", GetCommunicationState());
-                        // A cancelled connect is rethrown, so the pending-stop handling below runs
-                        // only for success or other failures.
-                        throw;
+                        // A cancelled connect is rethrown at the end, so the connected handling
+                        // below is skipped for it.
+                        connectFailure = ExceptionDispatchInfo.Capture(ex);
                     }
                     catch (Exception ex)
                     {
@@ -671,6 +685,7 @@ namespace Meldevio.Device.Dtm.Infrastructure
                             this._ConnectInProgress = false;
                         }
                         this.Logger.LogError(this, ex, "Connect - BeginConnect Callback - EndConnect to parent channel failed ({0})", GetCommunicationState());
+                        connectFailure = ExceptionDispatchInfo.Capture(ex);
                     }
 
                     bool pendingFinish = false;
@@ -685,8 +700,13 @@ namespace Meldevio.Device.Dtm.Infrastructure
                         this.Logger.LogVerbose(this, "Connect - BeginConnect Callback - call Disconnect due to pending StopCommincation ({0})", GetCommunicationState());
                         try
                         {
-                            // In case of a pending Stop Communication disconnect
-                            this.Disconnect(true);
+                            // In case of a pending Stop Communication disconnect; after a failed
+                            // connect nothing may be left to disconnect, and the postponed stop
+                            // runs now.
+                            if (this.CanDisconnect)
+                                this.Disconnect(true);
+                            else
+                                this.RunPendingStopCommunication();
                         }
                         catch (Exception ex)
                         {
@@ -697,28 +717,49 @@ namespace Meldevio.Device.Dtm.Infrastructure
                     {
                         this.DeviceModel.EnableOnlineFunctions(this.IsOnline);
 
-                        this.OnParentChannelConnected();
+                        if (connectFailure == null)
+                        {
+                            this.OnParentChannelConnected();
 
-                        // The device type check is only requested when the first stored reference
-                        // is not Guid.Empty.
-                        if (CommunicationReference.FirstOrDefault() != Guid.Empty)              // only in a gateway case
-                            this.RequestDeviceTypeCheck();
+                            // The device type check is only requested when the first stored reference
+                            // is not Guid.Empty.
+                            if (CommunicationReference.FirstOrDefault() != Guid.Empty)              // only in a gateway case
+                                this.RequestDeviceTypeCheck();
+                        }
                     }
+
+                    // A synchronous caller gets the failure of the connect.
+                    connectFailure?.Throw();
                 });
 
             var progressCallBack =  new ProgressCallback((progressInfo, asyncState) => DtmComponent.Functions.SendUiFunctionEvent(
             new ConnectionProgressEventMessage(progressInfo)));
 
-            // The count rises before BeginConnect, even if that call then throws.
-            _connectCount++;
+            // The count rises before BeginConnect; a BeginConnect that throws takes it back.
+            Interlocked.Increment(ref _connectCount);
 
             // Call BeginConnect of parent channel
-            this._ParentConnectOperationHandle = this.ParentChannel.Communication.BeginConnect(
-                this.CreateParentChannelConnectRequest(), 
-                this.InternalParentChannelAbortCallback,
-                progressCallBack,
-                synchronously == false ? asyncConnectCallback : null, 
-                null);
+            try
+            {
+                this._ParentConnectOperationHandle = this.ParentChannel.Communication.BeginConnect(
+                    this.CreateParentChannelConnectRequest(), 
+                    this.InternalParentChannelAbortCallback,
+                    progressCallBack,
+                    synchronously == false ? asyncConnectCallback : null, 
+                    null);
+            }
+            catch (Exception)
+            {
+                // A connect that cannot start is no longer in progress; a stop postponed
+                // meanwhile runs now.
+                lock (this._SyncObject)
+                {
+                    this._ConnectInProgress = false;
+                }
+                Interlocked.Decrement(ref _connectCount);
+                this.RunPendingStopCommunication();
+                throw;
+            }
 
             if (synchronously)
             {
@@ -728,6 +769,21 @@ namespace Meldevio.Device.Dtm.Infrastructure
             // The response is filled only in synchronous mode; asynchronously the callback has not
             // run yet and null is returned.
             response = responseConnect;
+        }
+
+        /// <summary>
+        /// Runs a stop communication that was postponed while a connect was in progress.
+        /// </summary>
+        private void RunPendingStopCommunication()
+        {
+            Action finishStopCommunication;
+            lock (this._SyncObject)
+            {
+                finishStopCommunication = this._PendingFinishStopCommunication;
+                this._PendingFinishStopCommunication = null;
+            }
+            if (finishStopCommunication != null)
+                this.StopCommunication(null, finishStopCommunication);
         }
 
         /// <summary>
@@ -780,6 +836,9 @@ namespace Meldevio.Device.Dtm.Infrastructure
                 var asyncDisconnectCallback = new AsyncCallback(
                     handle =>
                     {
+                        // Stays false when EndDisconnect fails or its response names no held
+                        // reference.
+                        var referenceRemoved = false;
                         try
                         {
                             this.Logger.LogVerbose(this, "Disconnect - BeginDisconnect Callback - call EndDisconnect to parent channel ({0})", GetCommunicationState());
@@ -788,11 +847,11 @@ namespace Meldevio.Device.Dtm.Infrastructure
                             lock (this._SyncObject)
                             {
                                 this._DisconnectInProgress = false;
-                            } 
-                            
-                            if(disconnectResponse != null)
-                            {
-                                CommunicationReference.Remove(disconnectResponse.CommunicationReference);
+
+                                if(disconnectResponse != null)
+                                {
+                                    referenceRemoved = CommunicationReference.Remove(disconnectResponse.CommunicationReference);
+                                }
                             }
 
                             this.Logger.LogVerbose(this, "Disconnect - BeginDisconnect Callback - EndDisconnect to parent channel finished ({0})", this.GetCommunicationState());
@@ -804,7 +863,9 @@ namespace Meldevio.Device.Dtm.Infrastructure
                                 this._DisconnectInProgress = false;
                             }
                             
-                            // Ignore AbortCallback in that situation
+                            // Ignore AbortCallback in that situation: it takes the aborted
+                            // reference off.
+                            referenceRemoved = true;
                             this.Logger.LogVerbose(this, "Disconnect - BeginDisconnect Callback - EndDisconnect to parent channel aborted ({0})", this.GetCommunicationState());
                         }
                         catch (Exception ex)
@@ -817,11 +878,19 @@ namespace Meldevio.Device.Dtm.Infrastructure
                         }
                         
                         // ConnectionStarted drops only when the last reference is gone, so one
-                        // disconnect out of several leaves the instance connected; this write is
-                        // made outside the lock.
-                        if (CommunicationReference.Count == 0)
+                        // disconnect out of several leaves the instance connected. A disconnect
+                        // that failed or got no matching response still ends one connection, so a
+                        // loop on CanDisconnect comes to an end.
+                        lock (this._SyncObject)
                         {
-                            _ConnectionStarted = false;
+                            if (!referenceRemoved && CommunicationReference.Count > 0)
+                            {
+                                CommunicationReference.RemoveAt(0);
+                            }
+                            if (CommunicationReference.Count == 0)
+                            {
+                                _ConnectionStarted = false;
+                            }
                         }
                         
                         this.OnEndParentChannelDisconnect();
@@ -861,10 +930,23 @@ namespace Meldevio.Device.Dtm.Infrastructure
                     });
 
                 // Disconnect to parentChannel
-                var disconnectHandle = this.ParentChannel.Communication.BeginDisconnect(this.CreateParentChannelDisconnectRequest(), null, synchronously == false ? asyncDisconnectCallback : null, null);
+                IAsyncResult disconnectHandle;
+                try
+                {
+                    disconnectHandle = this.ParentChannel.Communication.BeginDisconnect(this.CreateParentChannelDisconnectRequest(), null, synchronously == false ? asyncDisconnectCallback : null, null);
+                }
+                catch (Exception)
+                {
+                    // A disconnect that cannot start is no longer in progress.
+                    lock (this._SyncObject)
+                    {
+                        this._DisconnectInProgress = false;
+                    }
+                    throw;
+                }
                 // The count falls right after BeginDisconnect returns, before the disconnect has
                 // completed.
-                _connectCount--;
+                Interlocked.Decrement(ref _connectCount);
                 if (synchronously)
                 {
                     asyncDisconnectCallback(disconnectHandle);
@@ -880,15 +962,15 @@ namespace Meldevio.Device.Dtm.Infrastructure
         private void InternalParentChannelAbortCallback(AbortMessage abortMessage)
         {
             // An abort also lowers the count, without a check against going below zero.
-            _connectCount--;
+            Interlocked.Decrement(ref _connectCount);
             this.Logger.LogVerbose(this, "AbortCallback... ({0})", this.GetCommunicationState());
             lock (this._SyncObject)
             {
                 this._DisconnectInProgress = false;
-                // ConnectionStarted is cleared on any abort, even when other references stay in
-                // the list.
-                this._ConnectionStarted = false;
                 CommunicationReference.Remove(abortMessage.CommunicationReference);
+                // ConnectionStarted is cleared only once no other reference stays in the list.
+                if (CommunicationReference.Count == 0)
+                    this._ConnectionStarted = false;
             }
 
             // Follow-up work runs only when the last reference is gone, and runs asynchronously as

@@ -85,10 +85,10 @@ namespace Meldevio.Device.Dtm.Infrastructure
         private NetworkDataContainer _NetworkDataContainer;
 
         /// <summary>The instance data dummy.</summary>
-        private readonly IInstanceData _InstanceDataDummy;
+        private IInstanceData _InstanceDataDummy;
 
         /// <summary>The device data dummy.</summary>
-        private readonly IDeviceData _DeviceDataDummy;
+        private IDeviceData _DeviceDataDummy;
 
         /// <summary>The reporting dummy</summary>
         private readonly IReporting _ReportingDummy;
@@ -113,10 +113,6 @@ namespace Meldevio.Device.Dtm.Infrastructure
         protected DeviceModelBase()
         {
 
-            // The dummies are created in the constructor, before Initialize assigns DtmComponent,
-            // so the value passed here is whatever DtmComponent holds at construction.
-            _InstanceDataDummy = new InstanceDataDummy(DtmComponent);
-            _DeviceDataDummy = new DeviceDataDummy(DtmComponent);
             _ReportingDummy = new ReportingDummy(this);
             _HardwareInformationDummy = new HardwareInformationDummy(this);
             _ChildDtmEventsDummy = new ChildDtmEventsDummy();
@@ -239,6 +235,11 @@ namespace Meldevio.Device.Dtm.Infrastructure
                 throw new ArgumentNullException("dtmComponent");
 
             DtmComponent = dtmComponent;
+
+            // The data dummies start their operations through the component, so they are created
+            // once it is assigned.
+            _InstanceDataDummy = new InstanceDataDummy(DtmComponent);
+            _DeviceDataDummy = new DeviceDataDummy(DtmComponent);
             
             // The network data is built for the device type that is active when Initialize is
             // called.
@@ -312,7 +313,14 @@ namespace Meldevio.Device.Dtm.Infrastructure
         {
             DtmOperation dtmAsyncResult = (DtmOperation)asyncResult;
             // Blocks the caller until the release operation has finished.
-            dtmAsyncResult.Wait();
+            try
+            {
+                dtmAsyncResult.Wait();
+            }
+            finally
+            {
+                dtmAsyncResult.Dispose();
+            }
         }
 
         /// <see cref="IDeviceModel.CreateDeviceModelRoleAccess"/>
@@ -553,8 +561,8 @@ namespace Meldevio.Device.Dtm.Infrastructure
                         break;
                     }
 
-                    var responseMessage = ProcessUiMessage(requestMessage, progressCallback, op, cancellationToken);
-                    // ProcessUiMessage returns null for a message type it does not handle. The
+                    var responseMessage = ProcessDemoUiMessage(requestMessage, progressCallback, cancellationToken) ?? ProcessUiMessage(requestMessage, progressCallback, op, cancellationToken);
+                    // Both return null for a message type they do not handle. The
                     // assertion only fires in debug builds, and in release builds a null entry
                     // goes into the response list.
                     Debug.Assert(responseMessage != null, "Unknown message type.");
@@ -775,7 +783,7 @@ namespace Meldevio.Device.Dtm.Infrastructure
         {
             var asyncResult = new DtmOperation("ReleaseStaticFunction", context =>
             {
-            });
+            }, callback, asyncState);
 
             DtmComponent.DtmOperation.Start(asyncResult, DtmOperationExecutionType.ExclusiveAsynchronous);
             return asyncResult;

@@ -45,10 +45,9 @@ namespace Meldevio.Device.Dtm.Infrastructure
           {
             var dataInfo = new DataInfo();
             return dataInfo;
-          });
+          }, callback, asyncState);
 
-      // Started before it is returned. The callback and asyncState arguments are not handed to the
-      // operation, so callers must poll or block in EndGetDataInfo.
+      // Started before it is returned; the callback is called when the operation completes.
       _DtmComponent.DtmOperation.Start(operation, DtmOperationExecutionType.None);
 
       return operation;
@@ -82,7 +81,7 @@ namespace Meldevio.Device.Dtm.Infrastructure
           {
             FdtList<ResponseInfo> responseInfos = new FdtList<ResponseInfo>();
             return responseInfos;
-         });
+         }, callback, asyncState);
 
       _DtmComponent.DtmOperation.Start(operation, DtmOperationExecutionType.None);
 
@@ -115,7 +114,7 @@ namespace Meldevio.Device.Dtm.Infrastructure
             FdtList<ResponseInfo> responseInfos = new FdtList<ResponseInfo>();
 
             return responseInfos;
-          });
+          }, callback, asyncState);
 
       _DtmComponent.DtmOperation.Start(operation, DtmOperationExecutionType.None);
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using Fdt;
 using Fdt.Communication;
@@ -96,9 +97,19 @@ namespace PointCommunication.Dtm.Infrastructure
       this.Logger.LogVerbose(this, "BeginStopCommunication... (--> async call StopCommunication) [Parallel]");
 
       var operation = new ManualDtmOperation("CommunicationController.StopCommunication",
-        (currentOperation) => this.StopCommunication(
-          progress,
-          this.FinishStopCommunication),
+        (currentOperation) =>
+        {
+          try
+          {
+            this.StopCommunication(progress, this.FinishStopCommunication);
+          }
+          catch (Exception)
+          {
+            // A stop that fails frees the slot again, so a later stop request can run.
+            Interlocked.CompareExchange(ref this._StopCommunicationOperation, null, currentOperation);
+            throw;
+          }
+        },
         callback,
         asyncState);
 
@@ -527,8 +538,8 @@ namespace PointCommunication.Dtm.Infrastructure
     {
       get
       {
-        // This counter is changed without the lock. It goes up once per BeginConnect and down once
-        // per BeginDisconnect and once per abort callback, so it can differ from
+        // This counter is changed atomically, without the lock. It goes up once per BeginConnect
+        // and down once per BeginDisconnect and once per abort callback, so it can differ from
         // CommunicationReference.Count.
         return this._connectCount;
       }
@@ -632,9 +643,10 @@ namespace PointCommunication.Dtm.Infrastructure
         {
           try
           {
-            // Each synchronous Disconnect sets and then clears _DisconnectInProgress.
-            // CanDisconnect stays true until _ConnectionStarted is cleared, which happens only
-            // when CommunicationReference is empty.
+            // Each synchronous Disconnect sets and then clears _DisconnectInProgress and takes
+            // one reference off, even when it fails. CanDisconnect stays true until
+            // _ConnectionStarted is cleared, which happens only when CommunicationReference is
+            // empty.
             while (this.CanDisconnect)
             {
               // Synchronous call
@@ -712,6 +724,8 @@ namespace PointCommunication.Dtm.Infrastructure
             // CanConnect and CanDisconnect stay false for good.
             var connectAction = new AsyncCallback(handle =>
       {
+        // Set when EndConnect fails or is cancelled; rethrown once a pending stop is handled.
+        ExceptionDispatchInfo connectFailure = null;
         try
         {
           Debug.Assert(handle == this._ParentConnectOperationHandle);
@@ -721,9 +735,9 @@ namespace PointCommunication.Dtm.Infrastructure
           this._ParentConnectOperationHandle = null;
           // Each successful connect adds its reference. The matching Disconnect or abort removes
           // it, and the controller counts as disconnected only when the list is empty.
-          if (responseConnect != null) this.CommunicationReference.Add(responseConnect.CommunicationReference);
           lock (this._SyncObject)
           {
+            if (responseConnect != null) this.CommunicationReference.Add(responseConnect.CommunicationReference);
             this._ConnectInProgress = false;
             this._ConnectionStarted = true;
           }
@@ -737,9 +751,9 @@ namespace PointCommunication.Dtm.Infrastructure
           }
           this.Logger.LogError(this, ex, "Connect - BeginConnect Callback - EndConnect to parent channel cancelled ({0})",
               this.GetCommunicationState());
-          // A cancellation is rethrown, so the pending-stop and online-function handling below is
-          // skipped for a cancelled connect.
-          throw; // Log this here. Do not (!!, exception will be lost) log in overwritten "OnParentChannelConnected".
+          // A cancellation is rethrown at the end, so the connected handling below is skipped for
+          // a cancelled connect.
+          connectFailure = ExceptionDispatchInfo.Capture(ex); // Log this here. Do not (!!, exception will be lost) log in overwritten "OnParentChannelConnected".
         }
         catch (Exception ex)
         {
@@ -748,6 +762,7 @@ namespace PointCommunication.Dtm.Infrastructure
             this._ConnectInProgress = false;
           }
           this.Logger.LogError(this, ex, "Connect - BeginConnect Callback - EndConnect to parent channel failed ({0})", this.GetCommunicationState());
+          connectFailure = ExceptionDispatchInfo.Capture(ex);
         }
 
         // Connect is done, check for pending stop communication.
@@ -764,7 +779,12 @@ namespace PointCommunication.Dtm.Infrastructure
           this.Logger.LogVerbose(this, "Connect - BeginConnect Callback - call Disconnect due to pending StopCommincation ({0})", this.GetCommunicationState());
           try
           {
-            this.Disconnect(true);
+            // After a failed connect nothing may be left to disconnect: the postponed stop then
+            // runs now.
+            if (this.CanDisconnect)
+              this.Disconnect(true);
+            else
+              this.RunPendingStopCommunication();
           }
           catch (Exception ex)
           {
@@ -775,14 +795,19 @@ namespace PointCommunication.Dtm.Infrastructure
         {
           this.DeviceModel.EnableOnlineFunctions(this.IsOnline);
 
-          this.OnParentChannelConnected();
-
-          // Request a device type check
-          if (this.CommunicationReference.FirstOrDefault() != Guid.Empty)
+          if (connectFailure == null)
           {
-            this.RequestDeviceTypeCheck();
+            this.OnParentChannelConnected();
+
+            // Request a device type check
+            if (this.CommunicationReference.FirstOrDefault() != Guid.Empty)
+            {
+              this.RequestDeviceTypeCheck();
+            }
           }
         }
+        // A synchronous caller gets the failure of the connect.
+        connectFailure?.Throw();
       }
       );
 
@@ -799,15 +824,30 @@ namespace PointCommunication.Dtm.Infrastructure
         this._ConnectInProgress = true;
       }
 
-      this._connectCount++;
+      Interlocked.Increment(ref this._connectCount);
       // The handle is stored so that CancelConnect can find it. The callback clears it again once
       // EndConnect returns.
-      this._ParentConnectOperationHandle = this.ParentChannel.Communication.BeginConnect(
-        this.CreateParentChannelConnectRequest(),
-        InternalParentChannelAbortCallback, // Will called parallel with  BeginDisconnect
-        (progressInfo, progressState) => this.DtmComponent.Functions.SendUiFunctionEvent(new ConnectionProgressEventMessage(progressInfo)),
-        synchronously ? null : connectAction, // Will called parallel with  BeginDisconnect
-        null /* asyncState */);
+      try
+      {
+        this._ParentConnectOperationHandle = this.ParentChannel.Communication.BeginConnect(
+          this.CreateParentChannelConnectRequest(),
+          InternalParentChannelAbortCallback, // Will called parallel with  BeginDisconnect
+          (progressInfo, progressState) => this.DtmComponent.Functions.SendUiFunctionEvent(new ConnectionProgressEventMessage(progressInfo)),
+          synchronously ? null : connectAction, // Will called parallel with  BeginDisconnect
+          null /* asyncState */);
+      }
+      catch (Exception)
+      {
+        // A connect that cannot start is no longer in progress and not counted; a stop postponed
+        // meanwhile runs now.
+        lock (this._SyncObject)
+        {
+          this._ConnectInProgress = false;
+        }
+        Interlocked.Decrement(ref this._connectCount);
+        this.RunPendingStopCommunication();
+        throw;
+      }
 
       if (synchronously)
       {
@@ -831,6 +871,21 @@ namespace PointCommunication.Dtm.Infrastructure
         this._serialPort.Open();
       }
     }
+    /// <summary>
+    /// Runs a stop communication that was postponed while a connect was in progress.
+    /// </summary>
+    private void RunPendingStopCommunication()
+    {
+      Action finishStopCommunication;
+      lock (this._SyncObject)
+      {
+        finishStopCommunication = this._PendingFinishStopCommunication;
+        this._PendingFinishStopCommunication = null;
+      }
+      if (finishStopCommunication != null)
+        this.StopCommunication(null, finishStopCommunication);
+    }
+
     /// <summary>
     /// Cancels a pending connect operation.
     /// </summary>
@@ -891,6 +946,8 @@ namespace PointCommunication.Dtm.Infrastructure
 
         var disconnectAction = new AsyncCallback(handle =>
         {
+          // Stays false when EndDisconnect fails or its response names no held reference.
+          var referenceRemoved = false;
           try
           {
             this.Logger.LogVerbose(this, "Disconnect - BeginDisconnect Callback - call EndDisconnect to parent channel ({0})", this.GetCommunicationState());
@@ -900,12 +957,10 @@ namespace PointCommunication.Dtm.Infrastructure
             lock (this._SyncObject)
             {
               this._DisconnectInProgress = false;
-            }
-            // A null response leaves the reference list unchanged, so _ConnectionStarted stays
-            // true and a loop on CanDisconnect will try again.
-            if (disconnectResponse != null)
-            {
-              this.CommunicationReference.Remove(disconnectResponse.CommunicationReference);
+              if (disconnectResponse != null)
+              {
+                referenceRemoved = this.CommunicationReference.Remove(disconnectResponse.CommunicationReference);
+              }
             }
             this.Logger.LogVerbose(this, "Disconnect - BeginDisconnect Callback - EndDisconnect to parent channel finished ({0})", this.GetCommunicationState());
           }
@@ -915,6 +970,8 @@ namespace PointCommunication.Dtm.Infrastructure
             {
               this._DisconnectInProgress = false;
             }
+            // The abort callback takes the aborted reference off.
+            referenceRemoved = true;
             // If a disconnect failes with an exception the connection is not be esatablished anymore --> UnhandledException
             this.Logger.LogVerbose(this, "Disconnect - BeginDisconnect Callback - EndDisconnect to parent channel aborted ({0})", this.GetCommunicationState());
           }
@@ -927,11 +984,19 @@ namespace PointCommunication.Dtm.Infrastructure
             // If a disconnect failes with exception the connection is not be esatablished anymore --> UnhandledException
             this.Logger.LogError(this, ex, "Disconnect - BeginDisconnect Callback - EndDisconnect to parent channel failed ({0})", this.GetCommunicationState());
           }
-          // The connection counts as ended only once every reference is removed. This write is not
-          // under the lock, unlike the other flag updates.
-          if (this.CommunicationReference.Count == 0)
+          // The connection counts as ended only once every reference is removed. A disconnect that
+          // failed or got no matching response still ends one connection, so a loop on
+          // CanDisconnect comes to an end.
+          lock (this._SyncObject)
           {
-            this._ConnectionStarted = false;
+            if (!referenceRemoved && this.CommunicationReference.Count > 0)
+            {
+              this.CommunicationReference.RemoveAt(0);
+            }
+            if (this.CommunicationReference.Count == 0)
+            {
+              this._ConnectionStarted = false;
+            }
           }
           // Call connection handler first since it will respond to a stop commmunication action just only when all connections have been closed.
           this.OnEndParentChannelDisconnect();
@@ -965,14 +1030,27 @@ namespace PointCommunication.Dtm.Infrastructure
         );
 
         // Execute disconnect
-        var ar = this.ParentChannel.Communication.BeginDisconnect(
-          this.CreateParentChannelDisconnectRequest(),
-          null,
-          synchronously ? null : disconnectAction, // Will called parallel with  BeginConnect
-          null);
+        IAsyncResult ar;
+        try
+        {
+          ar = this.ParentChannel.Communication.BeginDisconnect(
+            this.CreateParentChannelDisconnectRequest(),
+            null,
+            synchronously ? null : disconnectAction, // Will called parallel with  BeginConnect
+            null);
+        }
+        catch (Exception)
+        {
+          // A disconnect that cannot start is no longer in progress.
+          lock (this._SyncObject)
+          {
+            this._DisconnectInProgress = false;
+          }
+          throw;
+        }
         // The counter goes down as soon as BeginDisconnect returns, whatever the outcome of
         // EndDisconnect.
-        this._connectCount--;
+        Interlocked.Decrement(ref this._connectCount);
         if (synchronously)
           disconnectAction(ar);
       }
@@ -984,16 +1062,17 @@ namespace PointCommunication.Dtm.Infrastructure
     /// </summary>
     private void InternalParentChannelAbortCallback(AbortMessage abortMessage)
     {
-      this._connectCount--;
+      Interlocked.Decrement(ref this._connectCount);
       this.Logger.LogVerbose(this, "AbortCallback... ({0})", this.GetCommunicationState());
       lock (this._SyncObject)
       {
         // No disconnected since the FDT disconnecetd internal and ignored the disconnect action.
         this._DisconnectInProgress = false;
-        // An abort clears the started flag at once, even if other references remain in the list.
-        this._ConnectionStarted = false; // fdt 2.0 json
 
         this.CommunicationReference.Remove(abortMessage.CommunicationReference);
+        // The started flag is cleared only once no other reference remains in the list.
+        if (this.CommunicationReference.Count == 0)
+          this._ConnectionStarted = false; // fdt 2.0 json
       }
 
       // Response to a sytem abort only if all connections have been aborted.

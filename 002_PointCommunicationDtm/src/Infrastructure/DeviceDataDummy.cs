@@ -27,7 +27,7 @@ namespace PointCommunication.Dtm.Infrastructure
     /// </summary>
     public IAsyncResult BeginGetDataInfo(Fdt.ProgressCallback progress, AsyncCallback callback, object asyncState)
     {
-      var operation = new DtmOperation<DataInfo>("IInstanceData.BeginGetDataInfo", (context, cancellationToken) => new DataInfo());
+      var operation = new DtmOperation<DataInfo>("IInstanceData.BeginGetDataInfo", (context, cancellationToken) => new DataInfo(), callback, asyncState);
 
       this._DtmComponent.DtmOperation.Start(operation, Fdt.Dtm.CommonComponent.Contract.DtmOperations.DtmOperationExecutionType.Asynchronous);
 
@@ -57,12 +57,11 @@ namespace PointCommunication.Dtm.Infrastructure
     }
 
     /// <summary>
-    /// Read requests, progress, callback and state are not used; the result is always an empty
-    /// list.
+    /// Read requests and progress are not used; the result is always an empty list.
     /// </summary>
     public IAsyncResult BeginRead(Fdt.FdtList<ReadRequest> readRequests, Fdt.ProgressCallback<Fdt.FdtList<ResponseInfo>> progress, AsyncCallback callback, object asyncState)
     {
-      var operation = new DtmOperation<Fdt.FdtList<ResponseInfo>>("IInstanceData.BeginRead", (context, cancellationToken) => new Fdt.FdtList<ResponseInfo>());
+      var operation = new DtmOperation<Fdt.FdtList<ResponseInfo>>("IInstanceData.BeginRead", (context, cancellationToken) => new Fdt.FdtList<ResponseInfo>(), callback, asyncState);
 
       this._DtmComponent.DtmOperation.Start(operation, Fdt.Dtm.CommonComponent.Contract.DtmOperations.DtmOperationExecutionType.Asynchronous);
 
@@ -93,7 +92,7 @@ namespace PointCommunication.Dtm.Infrastructure
     /// </summary>
     public IAsyncResult BeginWrite(Fdt.FdtList<WriteRequest> writeRequests, Fdt.ProgressCallback<Fdt.FdtList<ResponseInfo>> progress, AsyncCallback callback, object asyncState)
     {
-      var operation = new DtmOperation<Fdt.FdtList<ResponseInfo>>("IInstanceData.BeginWrite", (context, cancellationToken) => new Fdt.FdtList<ResponseInfo>());
+      var operation = new DtmOperation<Fdt.FdtList<ResponseInfo>>("IInstanceData.BeginWrite", (context, cancellationToken) => new Fdt.FdtList<ResponseInfo>(), callback, asyncState);
 
       this._DtmComponent.DtmOperation.Start(operation, Fdt.Dtm.CommonComponent.Contract.DtmOperations.DtmOperationExecutionType.Asynchronous);
 

@@ -88,8 +88,8 @@ namespace PointCommunication.Dtm.Infrastructure
         private string _UseOfOnlineFunctionAllowedErrorMessage = String.Empty;
 
         private readonly NetworkDataContainer _NetworkDataContainer;
-        private readonly IInstanceData _InstanceDataDummy;
-        private readonly IDeviceData _DeviceDataDummy;
+        private IInstanceData _InstanceDataDummy;
+        private IDeviceData _DeviceDataDummy;
         private readonly IReporting _ReportingDummy;
         private readonly IHardwareInformation _HardwareInformationDummy;
         private readonly IChildDtmEvents _ChildDtmEventsDummy;
@@ -128,10 +128,6 @@ namespace PointCommunication.Dtm.Infrastructure
         protected DeviceModelBase()
         {
             _NetworkDataContainer = new NetworkDataContainer(this);
-            // DtmComponent is still null here because it is only assigned in Initialize. The
-            // dummies receive null, not the component.
-            _InstanceDataDummy = new InstanceDataDummy(DtmComponent);
-            _DeviceDataDummy = new DeviceDataDummy(DtmComponent);
             _ReportingDummy = new ReportingDummy(this);
             _HardwareInformationDummy = new HardwareInformationDummy(this);
             _ChildDtmEventsDummy = new ChildDtmEventsDummy();
@@ -184,6 +180,10 @@ namespace PointCommunication.Dtm.Infrastructure
             if (dtmComponent == null) throw new ArgumentNullException("dtmComponent");
 
             DtmComponent = dtmComponent;
+            // The data dummies start their operations through the component, so they are created
+            // once it is assigned.
+            _InstanceDataDummy = new InstanceDataDummy(DtmComponent);
+            _DeviceDataDummy = new DeviceDataDummy(DtmComponent);
             Logger.LogInfo(this, "Device model initialization started.");
 
             // Progress steps 0, 5, 50, 90 and 100 mark the phases below. The callback is called
@@ -237,8 +237,14 @@ namespace PointCommunication.Dtm.Infrastructure
         {
             // The cast fails for any IAsyncResult that was not created by BeginRelease.
             var operation = (DtmOperation)asyncResult;
-            operation.Wait();
-            return;
+            try
+            {
+                operation.Wait();
+            }
+            finally
+            {
+                operation.Dispose();
+            }
         }
 
         #endregion
@@ -573,7 +579,7 @@ namespace PointCommunication.Dtm.Infrastructure
             // Static release has nothing to free; the empty operation only completes the
             // asynchronous pattern.
             var operation = new DtmOperation("ReleaseStaticFunction", context =>
-                {});
+                {}, callback, asyncState);
 
             DtmComponent.DtmOperation.Start(operation);
             return operation;

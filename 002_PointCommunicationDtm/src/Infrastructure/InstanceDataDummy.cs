@@ -22,7 +22,7 @@ namespace PointCommunication.Dtm.Infrastructure
         }
 
         /// <summary>
-        /// Returns an empty DataInfo. The progress callback and async state are not used.
+        /// Returns an empty DataInfo. The progress callback is not used.
         /// </summary>
         public System.IAsyncResult BeginGetDataInfo(Fdt.ProgressCallback progress, AsyncCallback callback, object asyncState)
         {
@@ -31,7 +31,7 @@ namespace PointCommunication.Dtm.Infrastructure
                 ((context, cancellationToken) =>
                 {
                     return new DataInfo();
-                }));
+                }), callback, asyncState);
             // Started as a blocking execution, so the result is ready by the time the operation is
             // returned.
             _DtmComponent.DtmOperation.Start(operation, DtmOperationExecutionType.Blocking);
@@ -72,7 +72,7 @@ namespace PointCommunication.Dtm.Infrastructure
                 ((context, cancellationToken) =>
                 {
                     return new Fdt.FdtList<ResponseInfo>();
-                }));
+                }), callback, asyncState);
             _DtmComponent.DtmOperation.Start(operation, DtmOperationExecutionType.Blocking);
             return operation;
         }
@@ -107,7 +107,7 @@ namespace PointCommunication.Dtm.Infrastructure
                 ((context, cancellationToken) =>
                 {
                     return new Fdt.FdtList<ResponseInfo>();
-                }));
+                }), callback, asyncState);
             _DtmComponent.DtmOperation.Start(operation, DtmOperationExecutionType.Blocking);
             return operation;
         }

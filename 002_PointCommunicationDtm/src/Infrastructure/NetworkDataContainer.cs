@@ -28,7 +28,7 @@ namespace PointCommunication.Dtm.Infrastructure
             _NetworkDataInfo.NetworkDataItems = new FdtList<NetworkDataItem>();
             // 创建两个HART网络数据项
             var itemPointcommunication = new NetworkData<HartNetworkData>(1, new HartNetworkData(5));
-            var itemPointcommunication1 = new NetworkData<HartNetworkData>(1, new HartNetworkData(7, HartNetworkData.PollingAddressRangeSelection.Custom));
+            var itemPointcommunication1 = new NetworkData<HartNetworkData>(2, new HartNetworkData(7, HartNetworkData.PollingAddressRangeSelection.Custom));
             
             
             _NetworkDataInfo.NetworkDataItems.Add(itemPointcommunication);

@@ -19,8 +19,8 @@ namespace PointCommunication.Dtm.UserInterface.PointCommunicationUi
     {
         private PointCommunicationViewModel _viewModel;
         /// <summary>
-        /// Set in ControlLoaded and cleared in Close. Event-driven rescans start only while this is
-        /// true.
+        /// Set in ControlLoaded and cleared in Close. Rescans, event-driven or repeated, start only
+        /// while this is true.
         /// </summary>
         private bool _isViewOpened = false;
 
@@ -82,8 +82,8 @@ namespace PointCommunication.Dtm.UserInterface.PointCommunicationUi
         private void ScanComPorts()
         {
             // Each run refreshes the port list, waits 1000 ms, then starts a new run if still
-            // disconnected. The list is thus refreshed about once per second until IsConnected
-            // becomes true.
+            // disconnected and the view is open. The list is thus refreshed about once per second
+            // until IsConnected becomes true or the view is closed; ControlLoaded starts it again.
             var operation = new DtmOperation(
                 "ScanComPorts",
                 (context, cancellation) =>
@@ -93,7 +93,7 @@ namespace PointCommunication.Dtm.UserInterface.PointCommunicationUi
                     _viewModel.AvailableComPorts = SerialPort.GetPortNames().ToList();
                     System.Threading.Thread.Sleep(1000);
 
-                    if (!_viewModel.IsConnected)
+                    if (!_viewModel.IsConnected && _isViewOpened)
                     {
                         ScanComPorts();
                     }
