@@ -658,8 +658,8 @@ namespace Meldevio.Device.Dtm.Infrastructure
                         {
                             if(responseConnect != null)
                             {
-                                // Every successful connect adds its reference; the list is what tells
-                                // how many connections to the parent are open.
+                                // Every successful connect adds its reference; the list is what
+                                // tells how many connections to the parent are open.
                                 CommunicationReference.Add(responseConnect.CommunicationReference);
                             }
                             this._ConnectInProgress = false;
@@ -721,8 +721,8 @@ namespace Meldevio.Device.Dtm.Infrastructure
                         {
                             this.OnParentChannelConnected();
 
-                            // The device type check is only requested when the first stored reference
-                            // is not Guid.Empty.
+                            // The device type check is only requested when the first stored
+                            // reference is not Guid.Empty.
                             if (CommunicationReference.FirstOrDefault() != Guid.Empty)              // only in a gateway case
                                 this.RequestDeviceTypeCheck();
                         }

@@ -871,6 +871,7 @@ namespace PointCommunication.Dtm.Infrastructure
         this._serialPort.Open();
       }
     }
+
     /// <summary>
     /// Runs a stop communication that was postponed while a connect was in progress.
     /// </summary>
