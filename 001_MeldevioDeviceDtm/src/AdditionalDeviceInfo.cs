@@ -70,8 +70,8 @@ namespace Meldevio.Device.Dtm
                 string result = null;
                 if (columnName == "DateInput")
                 {
-                    DateTime buff;
-                    if (!DateTime.TryParseExact(DateInput, "dd.MM.yyyy", null, System.Globalization.DateTimeStyles.None, out buff))
+                    DateTime parsedDate;
+                    if (!DateTime.TryParseExact(DateInput, "dd.MM.yyyy", null, System.Globalization.DateTimeStyles.None, out parsedDate))
                     {
                         result = "Формат даты должен быть дд.ММ.гггг!";
                     }
@@ -79,13 +79,13 @@ namespace Meldevio.Device.Dtm
                     {
                         // A date that parses but falls before 1900 is rejected and leaves _date
                         // unchanged.
-                        if (buff.Year < 1900)
+                        if (parsedDate.Year < 1900)
                         {
                             result = "Год не может быть меньше чем 1900.";
                         }
                         else
                         {
-                            _date = buff;
+                            _date = parsedDate;
                         }
                     }
                 }

@@ -14,7 +14,7 @@ namespace Meldevio.Device.Dtm
         {
             // The high alarm current starts at 21.5 until it is read or edited. The other settings
             // keep their type defaults.
-            HighAlarmCurrentInput = new FloatInput() { Value = (float)(21.5) };
+            HighAlarmCurrentInput = new FloatInput() { Value = 21.5f };
         }
     }
 }

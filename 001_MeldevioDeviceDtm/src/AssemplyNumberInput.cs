@@ -48,22 +48,22 @@ namespace Meldevio.Device.Dtm
                 string result = null;
                 if (columnName == "AssemblyNumberValueInput")
                 {
-                    uint buff;
+                    uint parsedNumber;
                     // Signs, spaces and decimals fail this check, and so does anything above
                     // uint.MaxValue.
-                    if (!uint.TryParse(AssemblyNumberValueInput, NumberStyles.Integer, CultureInfo.InvariantCulture, out buff))
+                    if (!uint.TryParse(AssemblyNumberValueInput, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsedNumber))
                     {
                         result = "Входными данными может являться только целое число без знака.";
                         return result;
                     }
                     // Values up to and including 16777215 (2^24 - 1) pass, and anything larger is
                     // rejected.
-                    if (buff > 16777215)
+                    if (parsedNumber > 16777215)
                     {
                         result = "Значение не может быть больше 16777215 (24-битного числа).";
                         return result;
                     }
-                    _assemblyNumberValue = buff;
+                    _assemblyNumberValue = parsedNumber;
                 }
                 return result;
             }

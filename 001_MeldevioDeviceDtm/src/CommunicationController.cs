@@ -51,7 +51,7 @@ namespace Meldevio.Device.Dtm
                 {
                     SendInfoMessage("Проверка устройства...", false);
 
-                    var hart = (byte) response.CommunicationData[4];
+                    var hart = response.CommunicationData[4];
                     var manufacturer = response.CommunicationData[1];
                     var manuDeviceType = response.CommunicationData[2];
 
@@ -289,7 +289,7 @@ namespace Meldevio.Device.Dtm
                     // In the command 15 reply, byte 0 holds the alarm level, byte 1 the transfer
                     // function, and the floats for upper value, lower value and damping are at
                     // offsets 3, 7 and 11.
-                    measureSettings.TransferFunction = (TransferFunction)(int)response.CommunicationData[1];
+                    measureSettings.TransferFunction = (TransferFunction)response.CommunicationData[1];
                     measureSettings.PvUpperValueInput.Value = GetFloat(response.CommunicationData, 3);
                     measureSettings.PvLowerValueInput.Value = GetFloat(response.CommunicationData, 7);
                     measureSettings.PvDempferInput.Value = GetFloat(response.CommunicationData, 11);
@@ -306,7 +306,7 @@ namespace Meldevio.Device.Dtm
                 response =>
                 {
                     // In the command 14 reply, byte 3 holds the sensor unit code.
-                    measureSettings.SensorUnitCode = (UnitCode) (int) response.CommunicationData[3];
+                    measureSettings.SensorUnitCode = (UnitCode)response.CommunicationData[3];
                 });
 
             if (!success)
@@ -374,7 +374,7 @@ namespace Meldevio.Device.Dtm
                 request,
                 response =>
                 {
-                    newMeasureSettings.SensorUnitCode = (UnitCode) (int) response.CommunicationData[0];
+                    newMeasureSettings.SensorUnitCode = (UnitCode)response.CommunicationData[0];
                     newMeasureSettings.PvUpperValueInput.Value = GetFloat(response.CommunicationData, 1);
                     newMeasureSettings.PvLowerValueInput.Value = GetFloat(response.CommunicationData, 5);
                 });
@@ -412,7 +412,7 @@ namespace Meldevio.Device.Dtm
                 request,
                 response =>
                 {
-                    newMeasureSettings.TransferFunction = (TransferFunction) (int) response.CommunicationData[0];
+                    newMeasureSettings.TransferFunction = (TransferFunction)response.CommunicationData[0];
                 });
 
 
@@ -906,7 +906,7 @@ namespace Meldevio.Device.Dtm
 
         public ReadWriteProtectionResponseMessage ReadWriteProtection()
         {
-            var isReadWriteProtectionActivated = false;
+            var isWriteProtectionEnabled = false;
 
             var commandNumber = (byte) 15;
             var request = new HartTransactionRequest(commandNumber)
@@ -922,11 +922,11 @@ namespace Meldevio.Device.Dtm
                     // 0 and 1 leave the result false.
                     if (response.CommunicationData[15] == 0)
                     {
-                        isReadWriteProtectionActivated = false;
+                        isWriteProtectionEnabled = false;
                     }
                     else if (response.CommunicationData[15] == 1)
                     {
-                        isReadWriteProtectionActivated = true;
+                        isWriteProtectionEnabled = true;
                     }
                 });
 
@@ -935,7 +935,7 @@ namespace Meldevio.Device.Dtm
                 return new ReadWriteProtectionResponseMessage(false);
             }
 
-            return new ReadWriteProtectionResponseMessage(true) {IsWriteProtectionEnabled = isReadWriteProtectionActivated};
+            return new ReadWriteProtectionResponseMessage(true) {IsWriteProtectionEnabled = isWriteProtectionEnabled};
         }
 
         public ReadColdJunctionStateResponseMessage ReadColdJunctionState()
@@ -1161,11 +1161,8 @@ namespace Meldevio.Device.Dtm
 
             bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
                 // Получение дополнительных данных об устройстве.
-                string additionalTag = PackedString.GetString(response.CommunicationData.Take(6).ToArray());
-                string additionalDescriptor = PackedString.GetString(response.CommunicationData.Skip(6).Take(12).ToArray());
-
-                additionalInfo.Tag = additionalTag;
-                additionalInfo.Description = additionalDescriptor;
+                additionalInfo.Tag = PackedString.GetString(response.CommunicationData.Take(6).ToArray());
+                additionalInfo.Description = PackedString.GetString(response.CommunicationData.Skip(6).Take(12).ToArray());
                 additionalInfo.Date = new DateTime(response.CommunicationData[20] + 1900, response.CommunicationData[19], response.CommunicationData[18]);
             });
 
@@ -1178,10 +1175,7 @@ namespace Meldevio.Device.Dtm
 
             isSuccessful &= SendRequestAndProcessResponse(request, (response) => {
                 // Получение дополнительных данных об устройстве.
-
-                string additionalNote = PackedString.GetString(response.CommunicationData.Take(24).ToArray());
-
-                additionalInfo.Note = additionalNote;
+                additionalInfo.Note = PackedString.GetString(response.CommunicationData.Take(24).ToArray());
             });
 
 
@@ -1219,13 +1213,9 @@ namespace Meldevio.Device.Dtm
 
             // The echo is parsed into newAdditionalInfo, and a bad date in it fails the attempt.
             bool isSuccessful = SendRequestAndProcessResponse(request, (response) => {
-                string testTag = PackedString.GetString(response.CommunicationData.Take(6).ToArray());
-                string testDescriptor = PackedString.GetString(response.CommunicationData.Skip(6).Take(12).ToArray());
-                DateTime testDate = new DateTime( response.CommunicationData[20] + 1900, response.CommunicationData[19], response.CommunicationData[18]);
-
-                newAdditionalInfo.Tag = testTag;
-                newAdditionalInfo.Description = testDescriptor;
-                newAdditionalInfo.Date = testDate;
+                newAdditionalInfo.Tag = PackedString.GetString(response.CommunicationData.Take(6).ToArray());
+                newAdditionalInfo.Description = PackedString.GetString(response.CommunicationData.Skip(6).Take(12).ToArray());
+                newAdditionalInfo.Date = new DateTime(response.CommunicationData[20] + 1900, response.CommunicationData[19], response.CommunicationData[18]);
             });
 
 
@@ -1238,9 +1228,7 @@ namespace Meldevio.Device.Dtm
             };
 
             isSuccessful &= SendRequestAndProcessResponse(request, (response) => {
-                string testNote = PackedString.GetString(response.CommunicationData);
-
-                newAdditionalInfo.Note = testNote;
+                newAdditionalInfo.Note = PackedString.GetString(response.CommunicationData);
             });
 
             if (isSuccessful)

@@ -947,7 +947,7 @@ namespace Meldevio.Device.Dtm
         // Чтение состояния защиты от записи и чтения.
         public ReadWriteProtectionResponseMessage ReadWriteProtection()
         {
-            bool isReadWriteProtectionActivated = false;
+            bool isWriteProtectionEnabled = false;
 
             byte commandNumber = 15;
             HartTransactionRequest request = new HartTransactionRequest(commandNumber) {
@@ -959,11 +959,11 @@ namespace Meldevio.Device.Dtm
                 // the flag off.
                 if (response.CommunicationData[15] == 0)
                 {
-                    isReadWriteProtectionActivated = false;
+                    isWriteProtectionEnabled = false;
                 }
                 else if (response.CommunicationData[15] == 1)
                 {
-                    isReadWriteProtectionActivated = true;
+                    isWriteProtectionEnabled = true;
                 }
             });
 
@@ -971,7 +971,7 @@ namespace Meldevio.Device.Dtm
             if (isSuccessful)
             {
                 return new ReadWriteProtectionResponseMessage(isSuccessful) {
-                    IsWriteProtectionEnabled = isReadWriteProtectionActivated
+                    IsWriteProtectionEnabled = isWriteProtectionEnabled
                 };
             }
             else

@@ -352,12 +352,12 @@ namespace Meldevio.Device.Dtm
                     responseMessage = _communicationController.SetPvSimulationValue(setPvSimulationValueMessage.EnableSimulation, setPvSimulationValueMessage.PvValue);
                     break;
 
-                case ReadKvdFunctionParametersRequestMessage readKgdFunctionParametersMsg:
+                case ReadKvdFunctionParametersRequestMessage readKvdFunctionParametersMsg:
                     responseMessage = _communicationController.ReadKvdFunctionParameters();
                     break;
 
-                case WriteKvdFunctionParametersRequestMessage writeKgdFunctionParametersMsg:
-                    responseMessage = _communicationController.WriteKvdFunctionParameters(writeKgdFunctionParametersMsg.KvdFunctionParameters);
+                case WriteKvdFunctionParametersRequestMessage writeKvdFunctionParametersMsg:
+                    responseMessage = _communicationController.WriteKvdFunctionParameters(writeKvdFunctionParametersMsg.KvdFunctionParameters);
                     break;
 
                 case GetPollingAddressRangeRequestMessage getPollingAddressRangeMessage:

@@ -101,7 +101,7 @@ namespace Meldevio.Device.Dtm
                     try
                     {
                         var disconnectAsyncResult = _parentCommunicationChannel.Communication.BeginDisconnect(new HartDisconnectRequest(commRef), progress, null, null);
-                        var disconnectResponse = _parentCommunicationChannel.Communication.EndDisconnect(disconnectAsyncResult);
+                        _parentCommunicationChannel.Communication.EndDisconnect(disconnectAsyncResult);
                     }
                     catch (Exception ex)
                     {

@@ -126,10 +126,8 @@ namespace Meldevio.Device.Dtm
                     // method.
                     result = new CheckIsConnectedResponseMessage(_communicationController.IsConnected);
                     break;
-                // The variable name says Mode, but it holds a SetPvSimulationValueRequestMessage.
-                // It passes both the enable flag and the PV value.
-                case SetPvSimulationValueRequestMessage setPvSimulationModeRequestMessage:
-                    result = _communicationController.SetPvSimulationValue(setPvSimulationModeRequestMessage.EnableSimulation, setPvSimulationModeRequestMessage.PvValue);
+                case SetPvSimulationValueRequestMessage setPvSimulationValueRequestMessage:
+                    result = _communicationController.SetPvSimulationValue(setPvSimulationValueRequestMessage.EnableSimulation, setPvSimulationValueRequestMessage.PvValue);
                     break;
                 case ReadKvdFunctionParametersRequestMessage _:
                     result = _communicationController.ReadKvdFunctionParameters();
