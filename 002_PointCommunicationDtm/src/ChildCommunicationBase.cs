@@ -59,8 +59,7 @@ namespace PointCommunication.Dtm
         {
             var dtmOperation = new DtmOperation<HartTransactionResponse>("ProcessHartTransactionRequest", context =>
             {
-                var result = SendHartRequest(request);
-                return result;
+                return SendHartRequest(request);
             });
             DtmComponent.DtmOperation.Start(dtmOperation);
             // End blocks until the operation finishes, which keeps the request processing

@@ -146,8 +146,7 @@ namespace PointCommunication.Dtm
                 case CheckConnectionStatusRequestMessage msg:
                     // Reports the controller's own flag, which is set only after the port has
                     // opened.
-                    var result = new CheckConnectionStatusResponseMessage(CommunicationControllerInternal.IsConnected);
-                    return result;
+                    return new CheckConnectionStatusResponseMessage(CommunicationControllerInternal.IsConnected);
             }
             return null;
         }

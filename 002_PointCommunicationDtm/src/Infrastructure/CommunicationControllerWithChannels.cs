@@ -2,7 +2,6 @@ using Fdt.Communication;
 using Fdt.Dtm;
 using Fdt.Dtm.CommonComponent.Contract;
 using Fdt.Dtm.Network.WithChannels;
-using PointCommunication.Dtm.Infrastructure.Communication;
 
 namespace PointCommunication.Dtm.Infrastructure
 {

@@ -12,7 +12,6 @@ namespace PointCommunication.Dtm.Infrastructure
     using Fdt.Dtm.CommonComponent.Contract.Topology;
     using Fdt.Frame;
     using PointCommunication.Dtm.Infrastructure.Messages;
-    using PointCommunication.Dtm.Infrastructure.Messages.Parameters;
 
     /// <summary>
     /// Base for device models that own communication channels. All channel constructs stay null

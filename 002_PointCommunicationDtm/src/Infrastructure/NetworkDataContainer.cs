@@ -27,12 +27,12 @@ namespace PointCommunication.Dtm.Infrastructure
             _NetworkDataInfo = new NetworkDataInfo(HartBasicInfo.ProtocolId, false);
             _NetworkDataInfo.NetworkDataItems = new FdtList<NetworkDataItem>();
             // 创建两个HART网络数据项
-            var itemPointcommunication = new NetworkData<HartNetworkData>(1, new HartNetworkData(5));
-            var itemPointcommunication1 = new NetworkData<HartNetworkData>(2, new HartNetworkData(7, HartNetworkData.PollingAddressRangeSelection.Custom));
+            var hart5NetworkDataItem = new NetworkData<HartNetworkData>(1, new HartNetworkData(5));
+            var hart7NetworkDataItem = new NetworkData<HartNetworkData>(2, new HartNetworkData(7, HartNetworkData.PollingAddressRangeSelection.Custom));
             
             
-            _NetworkDataInfo.NetworkDataItems.Add(itemPointcommunication);
-            _NetworkDataInfo.NetworkDataItems.Add(itemPointcommunication1);
+            _NetworkDataInfo.NetworkDataItems.Add(hart5NetworkDataItem);
+            _NetworkDataInfo.NetworkDataItems.Add(hart7NetworkDataItem);
 
             ActiveProtocols = new FdtList<BusCategory>
                               {
