@@ -160,7 +160,7 @@ namespace Shared
         {
             var operation = new DtmOperation(
                 nameof(ProcessDtmEvents),
-                action =>
+                context =>
                 {
                     ProcessDtmEvents(eventMessages);
                 }

@@ -110,12 +110,12 @@ namespace PointCommunication.Dtm.UserInterface.PointCommunicationUi
         {
             var operation = new DtmOperation(
                 nameof(ChangeComPort),
-                action =>
+                context =>
                 {
                     // A null or empty selection only shows a warning; nothing is sent.
                     if (string.IsNullOrEmpty(_viewModel.SelectedComPort))
                     {
-                        _uiComponent.FrameUi.ShowMessageBox($"COM порт не выбран. Необходимо выбрать COM порт!", "Внимание", MessageBoxButton.OK);
+                        _uiComponent.FrameUi.ShowMessageBox("COM порт не выбран. Необходимо выбрать COM порт!", "Внимание", MessageBoxButton.OK);
                         return;
                     }
 
@@ -124,10 +124,10 @@ namespace PointCommunication.Dtm.UserInterface.PointCommunicationUi
                         new ChangeComPortRequestMessage(_viewModel.SelectedComPort)
                     };
 
-                    var rsCmdAsyncResult = _dtmUiMessaging.BeginSendMessages(requests, null, null, null);
+                    var asyncResult = _dtmUiMessaging.BeginSendMessages(requests, null, null, null);
                     // The response is not inspected; the confirmation below appears once the send
                     // has completed.
-                    _dtmUiMessaging.EndSendMessages(rsCmdAsyncResult);
+                    _dtmUiMessaging.EndSendMessages(asyncResult);
 
                     _uiComponent.FrameUi.ShowMessageBox($"Выбран COM порт '{_viewModel.SelectedComPort}'!", "Информация", MessageBoxButton.OK);
                 });
