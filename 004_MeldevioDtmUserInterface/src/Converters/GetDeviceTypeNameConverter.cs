@@ -16,16 +16,16 @@ namespace Meldevio.Dtm.UserInterface.Converters
             try
             {
                 var deviceId = (DeviceId)values[0];
-                var refCond = (bool)values[1];
+                var isUniversal = (bool)values[1];
                 switch (deviceId)
                 {
                     case DeviceId.PhE02:
                     // PhE02 and PhE04 share both names; the flag alone picks between them.
                     case DeviceId.PhE04:
-                        return refCond ? @"ПИ-001-УПЕ" : @"ПИ-001-ПЕ";
+                        return isUniversal ? @"ПИ-001-УПЕ" : @"ПИ-001-ПЕ";
                     case DeviceId.PhE01:
                     case DeviceId.PhE03:
-                        return refCond ? @"ПИ-001-УПС" : @"ПИ-001-ПС";
+                        return isUniversal ? @"ПИ-001-УПС" : @"ПИ-001-ПС";
                     // Pi002 has a single name whatever the flag says.
                     case DeviceId.Pi002:
                         return @"ПИ-001-УП";

@@ -235,7 +235,7 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
 
         public void ChangeColdJunctionState(bool enable, bool useMessageBox = true)
         {
-            var operation = new DtmOperation(nameof(ChangeColdJunctionState), function =>
+            var operation = new DtmOperation(nameof(ChangeColdJunctionState), context =>
             {
                 // The prompt is only shown when disabling. Enabling keeps the preset Yes and goes
                 // straight through. With useMessageBox false there is no prompt either way, which
@@ -422,7 +422,7 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
 
         public void RebootDevice()
         {
-            var operation = new DtmOperation(nameof(RebootDevice), function =>
+            var operation = new DtmOperation(nameof(RebootDevice), context =>
             {
                 var messageBoxResult = _uiComponent.FrameUi.ShowMessageBox("Вы уверены что хотите перезагрузить устройство?", "", MessageBoxButton.YesNo);
                 // Anything other than Yes, including closing the box, cancels the reboot before a
@@ -456,7 +456,7 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
 
         public void ResetDeviceToFactory()
         {
-            var operation = new DtmOperation(nameof(ResetDeviceToFactory), function =>
+            var operation = new DtmOperation(nameof(ResetDeviceToFactory), context =>
             {
                 var messageBoxResult = _uiComponent.FrameUi.ShowMessageBox("Вы уверены что хотите произвести сброс устройства на заводские настройки?", "", MessageBoxButton.YesNo);
                 // Anything other than Yes cancels the reset before a request is sent.
@@ -581,7 +581,7 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
 
         public void CheckIsConnected()
         {
-            var operation = new DtmOperation(nameof(CheckIsConnected), function =>
+            var operation = new DtmOperation(nameof(CheckIsConnected), context =>
             {
                 var requests = new FdtList<DtmRequestMessage>
                 {

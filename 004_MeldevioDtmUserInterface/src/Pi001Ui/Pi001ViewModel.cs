@@ -155,8 +155,7 @@ namespace Meldevio.Dtm.UserInterface.Pi001Ui
             }
             // Addresses run from 0 to itemCount − 1, so 0–15 or 0–63. Both fit in a byte, so the
             // cast never truncates.
-            var pollingAddresses = Enumerable.Range(0, itemCount).Select(item => (byte) item).ToList();
-            return pollingAddresses;
+            return Enumerable.Range(0, itemCount).Select(item => (byte) item).ToList();
         }
 
         /// <summary>
